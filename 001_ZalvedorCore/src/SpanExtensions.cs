@@ -233,6 +233,11 @@ public static partial class SpanExtensions
         return GetBytesAsHex((ReadOnlySpan<byte>)ba);
     }
 
+    public static string GetBytesAsHex(this ReadOnlySpan<byte> ba)
+    {
+        return Convert.ToHexString(ba);
+    }
+
     public static void GetBytesAsHex(this Span<byte> ba, Span<char> asciiHexBytes)
     {
         GetBytesAsHex((ReadOnlySpan<byte>)ba, asciiHexBytes);

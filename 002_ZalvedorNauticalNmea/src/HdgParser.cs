@@ -21,15 +21,15 @@ public sealed class HdgParser : SentenceParser<HdgMessage> {
       messageField = messageParts[2];
       Angle? deviation = messageField.ParseAngle();
       messageField = messageParts[3];
-      // Only an exact "E" flips the sign. Any other direction text keeps the parsed value.
-      // Negating null stays null.
-      if (messageField.ToString() == "E") {
+      // Easterly is added and westerly subtracted, so only an exact "W" flips the sign. Any other
+      // direction text keeps the parsed value. Negating null stays null.
+      if (messageField.ToString() == "W") {
          deviation = -deviation;
       }
       messageField = messageParts[4];
       Angle? variation = messageField.ParseAngle();
       messageField = messageParts[5];
-      if (messageField.ToString() == "E") {
+      if (messageField.ToString() == "W") {
          variation = -variation;
       }
       messageField = messageParts[0];

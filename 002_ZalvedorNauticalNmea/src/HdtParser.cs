@@ -24,6 +24,6 @@ public sealed class HdtParser : SentenceParser<HdtMessage> {
       else {
          return default(HdtMessage);
       }
-      return new HdtMessage(messageParts[0].ToString(), new Angle(heading, AngleUnits.Degrees));
+      return new HdtMessage(messageParts[0].ToString(), new Angle(heading, AngleUnits.Degs));
    }
 }

@@ -13,8 +13,8 @@ namespace Zalvedor.Nautical.Nmea
         /// <inheritdoc />
         public override RmcMessage? Parse(ref SentenceReader messageParts)
         {
-            // Field 10 is read below, so twelve fields are needed to cover it and the field after
-            // it.
+            // Fields 10 and 11, the magnetic variation and its E/W, are read below, so twelve
+            // fields are needed.
             if (messageParts.Length < 12)
                 return null;
 
@@ -36,6 +36,9 @@ namespace Zalvedor.Nautical.Nmea
 
             var course = messageParts[8].ParseAngle();
             var magVariation = messageParts[10].ParseAngle();
+            // Westerly variation is negative, as the message holds it eastwards.
+            if (messageParts[11] == "W")
+                magVariation = -magVariation;
 
             // An empty status field throws, which the caller catches and treats as no match.
             return new RmcMessage(messageParts[0].ToString(), dateTime, latitude, longitude, messageParts[2][0], speedInKnots, course, magVariation);

@@ -75,14 +75,14 @@ namespace Zalvedor.Core.Geo
 
             // Halves round away from zero, so 0.00000005 degrees becomes 1 unit and -0.00000005
             // becomes -1.
-            return (int) Math.Round((lon*COMF.Value), MidpointRounding.AwayFromZero);
+            return double.IsNaN(lon) ? int.MinValue : (int) Math.Round((lon*COMF.Value), MidpointRounding.AwayFromZero);
         }
 
         internal static int LatFromExtern(double lat, AngleUnits units)
         {
             lat = Angle.ConvertAngleToDegsFromUnit(units, lat);
             // Latitude is clamped, not wrapped. For example, 95 degrees gives 900,000,000 units.
-            return (int) Math.Round(MathX.Limit(lat, -90.0, 90.0)*COMF.Value, MidpointRounding.AwayFromZero);
+            return double.IsNaN(lat) ? int.MinValue : (int) Math.Round(MathX.Limit(lat, -90.0, 90.0)*COMF.Value, MidpointRounding.AwayFromZero);
         }
 
         public static int MeridionalLatFromExtern(double lat, AngleUnits units)

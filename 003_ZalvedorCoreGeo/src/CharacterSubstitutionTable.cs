@@ -31,8 +31,8 @@ namespace Zalvedor.Core.Geo
             { TokenType.TokE, new() {"E"} },
             { TokenType.TokW, new() {"W"} },
             { TokenType.TokS, new() {"S"} },
-            { TokenType.TokLatPrefix, new() {""} },
-            { TokenType.TokLonPrefix, new() {""} }
+            { TokenType.TokLatPrefix, new() },
+            { TokenType.TokLonPrefix, new() }
         };
 
         /// <summary>

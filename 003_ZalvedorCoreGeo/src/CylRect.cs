@@ -397,13 +397,13 @@ public readonly struct CylRect : IEquatable<CylRect>
     /// Angle of latitude between north and south - always positive
     /// </summary>
     public Angle GeodeticLatRange
-    { get { return Angle.FromDegrees(GeodeticLatRangeICU / 1e7f); } }
+    { get { return Angle.FromDegrees(GeodeticLatRangeICU / 1e7); } }
     /// <summary>
     /// Angle of longitude between east and west - always positive
     /// </summary>
     /// <returns></returns>
     public Angle LonRange
-    { get { return Angle.FromDegrees(LonRangeICU / 1e7f); } }
+    { get { return Angle.FromDegrees(LonRangeICU / 1e7); } }
 
     /// <summary>
     /// Calculates and returns the north-south span, inclusive of both edges
@@ -738,7 +738,7 @@ public readonly struct CylRect : IEquatable<CylRect>
             n1 = 0;
 
         // 60 nm per degree, with a 2% margin
-        return new Distance(Math.Sqrt((double)nSumN_S * (double)nSumN_S + (double)nSumE_W * (double)nSumE_W * Math.Cos(MathX.Rad(n1 / 1e7))) * 60
+        return new Distance(Math.Sqrt((double)nSumN_S * (double)nSumN_S + (double)nSumE_W * (double)nSumE_W * MathX.Sqr(Math.Cos(MathX.Rad(n1 / 1e7)))) * 60
                     * 1.02 / 1e7, Distance.Units.NauticalMiles);
     }
 

@@ -408,12 +408,12 @@ namespace Zalvedor.Core.Geo {
 			if (!IsValid)
 				return "INVALID";
 
-			// An empty or whitespace format picks units from the value: above one nautical mile,
-			// above one metre, otherwise centimetres.
+			// An empty or whitespace format picks units from the magnitude, as ToString() does:
+			// above one nautical mile, above one metre, otherwise centimetres.
 			if (format == null || string.IsNullOrWhiteSpace(format)) {
-				if (this > NauticalMile)
+				if (Abs() > NauticalMile)
 					format = "M";
-				else if (this > Metre)
+				else if (Abs() > Metre)
 					format = "m";
 				else
 					format = "cm";

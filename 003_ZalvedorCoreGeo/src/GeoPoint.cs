@@ -2,7 +2,7 @@ using System;
 using System.ComponentModel;
 using System.Globalization;
 using System.Linq;
-using PositionFormat = Zalvedor.Core.Geo.Formatting.PositionFormat;
+using PositionFormat = Zalvedor.Core.Geo.PositionFormat;
 using PositionFormatString = Zalvedor.Core.Geo.Formatting.PositionFormatString;
 using GeoPointConverter = Zalvedor.Core.Geo.Formatting.GeoPointConverter;
 
@@ -324,11 +324,11 @@ public readonly struct GeoPoint :
 		GetSymbol(CharacterSubstitutionTable.TokenType.TokSpace, inputString, ref iterator, table);
 
 		if (isLat) {
-			GetSymbol(CharacterSubstitutionTable.TokenType.TokLatGeo, inputString, ref iterator,
+			GetSymbol(CharacterSubstitutionTable.TokenType.TokLatPrefix, inputString, ref iterator,
 				table);
 		}
 		else {
-			GetSymbol(CharacterSubstitutionTable.TokenType.TokLonGeo, inputString, ref iterator,
+			GetSymbol(CharacterSubstitutionTable.TokenType.TokLonPrefix, inputString, ref iterator,
 				table);
 		}
 
@@ -337,7 +337,7 @@ public readonly struct GeoPoint :
 		var angle = GetAngle(inputString, ref iterator, table);
 		if (!angle.IsValid) {
 			// no angle could be read
-			return default;
+			return Angle.Invalid;
 		}
 
 		// The hemisphere letter is optional, and S or W negates. A leading minus plus S or W
@@ -348,14 +348,14 @@ public readonly struct GeoPoint :
 				if (nsew != CharacterSubstitutionTable.TokenType.TokN &&
 				    nsew != CharacterSubstitutionTable.TokenType.TokS) {
 					// north(south) must follow lat, not east/west
-					return default;
+					return Angle.Invalid;
 				}
 			}
 			else {
 				if (nsew != CharacterSubstitutionTable.TokenType.TokE &&
 				    nsew != CharacterSubstitutionTable.TokenType.TokW) {
 					// east(west) must follow lon, not north/south
-					return default;
+					return Angle.Invalid;
 				}
 			}
 
@@ -382,7 +382,7 @@ public readonly struct GeoPoint :
 			table, out var dDeg, out hadDecimal);
 		if (!ret) {
 			// there MUST be a degree measurement
-			return default;
+			return Angle.Invalid;
 		}
 
 		Angle angle = new(dDeg, AngleUnits.Degs);

@@ -8,6 +8,9 @@ namespace Zalvedor.Core.Geo
     /// </summary>
     public static class MathX
     {
+        public const double HALFPI = Math.PI / 2.0;
+        public const double QUARTERPI = Math.PI / 4.0;
+
         /// <summary>
         /// Lifted nullable arithmetic, so null in gives null out.
         /// </summary>
@@ -21,7 +24,7 @@ namespace Zalvedor.Core.Geo
         /// </summary>
         /// <param name="val">Input val</param>
         /// <returns>Square</returns>
-        public static double Sqr(double val)
+        public static double Sqr(this double val)
         {
             return val * val;
         }

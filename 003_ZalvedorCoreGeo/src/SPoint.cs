@@ -25,9 +25,10 @@ namespace Zalvedor.Core.Geo
         
         public SPoint(GeoPoint geoPoint)
         {
-            // The int cast truncates toward zero rather than rounding.
-            _lat = (int)(geoPoint.LatGeodetic.Degrees * 1e7);
-            _lon = (int)(geoPoint.Lon.Degrees * 1e7);
+            // The int cast truncates toward zero rather than rounding; an invalid point keeps the
+            // int.MinValue mark.
+            _lat = geoPoint.IsValid ? (int)(geoPoint.LatGeodetic.Degrees * 1e7) : int.MinValue;
+            _lon = geoPoint.IsValid ? (int)(geoPoint.Lon.Degrees * 1e7) : int.MinValue;
         }
 
         public static SPoint Parse(string s)

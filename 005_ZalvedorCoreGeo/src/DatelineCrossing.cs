@@ -103,7 +103,7 @@ public static class DatelineExtensions
         ProjectedPointD p4 = new(shiftedTargetLon, -1000);
         _ = ProjectedPlane.Instance.Intersect((p1, p2), (p3, p4), out var intersection);
         // Converts the crossing back from meridional to geodetic latitude.
-        var latAtCrossing = GeoMath.LatitudeGeodeticDegFromLatitudeMeridionalDeg(MathX.Deg(intersection.Y));
+        var latAtCrossing = GeoMath.LatitudeGeodeticDegFromLatitudeMeridionalDeg(MathX.Deg(intersection.y));
         return new DatelineCrossing(direction, latAtCrossing);
     }
 

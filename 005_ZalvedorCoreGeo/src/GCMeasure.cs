@@ -29,8 +29,8 @@ internal sealed class GCMeasure : Measure
         CartesianParametricCoordinate cp2 = end.CartesianParametric();
         double x1, x2, z1;
         double y1, y2, z2;
-        cp1.XYZ(out x1, out y1, out z1, LatitudeType.Geocentric, CartesianParametricCoordinate.NormalisationType.Spear);
-        cp2.XYZ(out x2, out y2, out z2, LatitudeType.Geocentric, CartesianParametricCoordinate.NormalisationType.Spear);
+        cp1.XYZ(out x1, out y1, out z1, LatitudeType.Parametric, CartesianParametricCoordinate.NormalisationType.Normalised);
+        cp2.XYZ(out x2, out y2, out z2, LatitudeType.Parametric, CartesianParametricCoordinate.NormalisationType.Normalised);
         // Longitudes of the two points in radians, taken from the unit vectors so both share the
         // same axis convention.
         double dAlpha = Math.Atan2(y1, x1);
@@ -124,7 +124,7 @@ internal sealed class GCMeasure : Measure
 
         // The series result is already scaled by the semi-major axis and 1 - f, so it is in
         // metres.
-        return new Distance(dTemp1, Distance.Units.ME);
+        return new Distance(dTemp1, Distance.Units.Metres);
     }
 
     /// <summary>
@@ -133,8 +133,8 @@ internal sealed class GCMeasure : Measure
     /// </summary>
     public override GeoPoint Between(GeoPoint point1, GeoPoint point2)
     {
-        point1.CartesianParametric().XYZ(out double x1, out double y1, out double z1, LatitudeType.Geocentric, CartesianParametricCoordinate.NormalisationType.Spear);
-        point2.CartesianParametric().XYZ(out double x2, out double y2, out double z2, LatitudeType.Geocentric, CartesianParametricCoordinate.NormalisationType.Spear);
+        point1.CartesianParametric().XYZ(out double x1, out double y1, out double z1, LatitudeType.Parametric, CartesianParametricCoordinate.NormalisationType.Normalised);
+        point2.CartesianParametric().XYZ(out double x2, out double y2, out double z2, LatitudeType.Parametric, CartesianParametricCoordinate.NormalisationType.Normalised);
 
         //  Points well apart are found by travelling half the length along the initial bearing
         if ((x1 - x2).Sqr() + (y1 - y2).Sqr() + (z1 - z2).Sqr() > 0.000346577)
@@ -315,14 +315,14 @@ internal sealed class GCMeasure : Measure
                     CartesianParametricCoordinate cylS = ((dLat1 > dLat2) ? End : Start).CartesianParametric();
                     double x1, y1, z1;
                     double x2, y2, z2;
-                    cylN.XYZ(out x1, out y1, out z1, LatitudeType.Geocentric, CartesianParametricCoordinate.NormalisationType.Spear);
-                    cylS.XYZ(out x2, out y2, out z2, LatitudeType.Geocentric, CartesianParametricCoordinate.NormalisationType.Spear);
+                    cylN.XYZ(out x1, out y1, out z1, LatitudeType.Parametric, CartesianParametricCoordinate.NormalisationType.Normalised);
+                    cylS.XYZ(out x2, out y2, out z2, LatitudeType.Parametric, CartesianParametricCoordinate.NormalisationType.Normalised);
                     double dXDelta = z1.Sqr();
                     dXDelta = Math.Sqrt((1.0 - dXDelta) / (x2.Sqr() + y2.Sqr()));
                     Vector3D d3CorrectionVector = new Vector3D(x2 * dXDelta, y2 * dXDelta, z1);
                     GeoPoint cylAltMidPoint = GeoPoint.FromCartesianParametric(x1 + d3CorrectionVector.X, y1 + d3CorrectionVector.Y, z1 + d3CorrectionVector.Z);
                     double dGeodeticDeviation = cylAltMidPoint.LatGeodetic.Degrees - dNorthExtreme;
-                    Debug.WriteLine($"North Midpoint: c:{(SPoint)cylAltMidPoint}, [LL:{cylAltMidPoint.LatLon}, Δ:{dGeodeticDeviation}");
+                    Debug.WriteLine($"North Midpoint: c:{new SPoint(cylAltMidPoint)}, [LL:{cylAltMidPoint}, Δ:{dGeodeticDeviation}");
                     // The deviation is enlarged by 1% as a margin, then capped at the pole.
                     dNorthExtreme += (dGeodeticDeviation * 1.01);
                     if (dNorthExtreme > 90) dNorthExtreme = 90.0;
@@ -343,14 +343,14 @@ internal sealed class GCMeasure : Measure
                     //  line (I hope! Try it out)
                     CartesianParametricCoordinate cylS = ((dLat1 < dLat2) ? Start : End).CartesianParametric();
                     CartesianParametricCoordinate cylN = ((dLat1 < dLat2) ? End : Start).CartesianParametric();
-                    cylS.XYZ(out double x1, out double y1, out double z1, LatitudeType.Geocentric, CartesianParametricCoordinate.NormalisationType.Spear);
-                    cylN.XYZ(out double x2, out double y2, out double z2, LatitudeType.Geocentric, CartesianParametricCoordinate.NormalisationType.Spear);
+                    cylS.XYZ(out double x1, out double y1, out double z1, LatitudeType.Parametric, CartesianParametricCoordinate.NormalisationType.Normalised);
+                    cylN.XYZ(out double x2, out double y2, out double z2, LatitudeType.Parametric, CartesianParametricCoordinate.NormalisationType.Normalised);
                     double dXDelta = z1.Sqr();
                     dXDelta = Math.Sqrt((1 - dXDelta) / (x2.Sqr() + y2.Sqr()));
                     Vector3D d3CorrectionVector = new Vector3D(x2 * dXDelta, y2 * dXDelta, z1);
                     GeoPoint cylAltMidPoint = GeoPoint.FromCartesianParametric(x1 + d3CorrectionVector.X, y1 + d3CorrectionVector.Y, z1 + d3CorrectionVector.Z);
                     double dGeodeticDeviation = cylAltMidPoint.LatGeodetic.Degrees - dSouthExtreme;
-                    Debug.WriteLine($"South Midpoint: c:{(SPoint)cylAltMidPoint}, [LL:{cylAltMidPoint.LatLon}, Δ:{dGeodeticDeviation}");
+                    Debug.WriteLine($"South Midpoint: c:{new SPoint(cylAltMidPoint)}, [LL:{cylAltMidPoint}, Δ:{dGeodeticDeviation}");
                     dSouthExtreme += (dGeodeticDeviation * 1.01);
                     if (dSouthExtreme < -90) dSouthExtreme = -90;
                 }
@@ -365,7 +365,7 @@ internal sealed class GCMeasure : Measure
             GeoPoint pMidPoint = Between(Start, End);
             // Half the length plus 1% and 1 km as margin; with a 1000 km arc this is 510 + 1 = 511
             // km each side of the mid-point.
-            Distance dHalfLength = Length(Start, End) * 0.51 + new Distance(1.0, Distance.Units.KM);
+            Distance dHalfLength = Length(Start, End) * 0.51 + new Distance(1.0, Distance.Units.Kilometres);
             //  Walk from mid-point dHalfLength north and south
             //  Create a nice GeographicCoordinate..... and make a CylRect from that as
             // we already have the other bounds
@@ -374,7 +374,7 @@ internal sealed class GCMeasure : Measure
             // Only north and south come from the widened box; east and west come from the end
             // points.
             return new CylRect(rect.NorthGeodeticDegrees, rect.SouthGeodeticDegrees,
-                               rtnRect.EastDegrees, rtnRect.WestDegrees, AngleUnits.DEGREES);
+                               rtnRect.EastDegrees, rtnRect.WestDegrees, AngleUnits.Degs);
         }
     }
 
@@ -388,8 +388,8 @@ internal sealed class GCMeasure : Measure
         //  NGR metres & WGS84 m - smaller than 6.4E-11
         //  Calculate the magnitudes of the vectors
         //  Must use cartesian parametric for both as cartesian might be on different axis
-        startPoint.CartesianParametric().XYZ(out double x1, out double y1, out double z1, LatitudeType.Geocentric, CartesianParametricCoordinate.NormalisationType.Spear);
-        endPoint.CartesianParametric().XYZ(out double x2, out double y2, out double z2, LatitudeType.Geocentric, CartesianParametricCoordinate.NormalisationType.Spear);
+        startPoint.CartesianParametric().XYZ(out double x1, out double y1, out double z1, LatitudeType.Parametric, CartesianParametricCoordinate.NormalisationType.Normalised);
+        endPoint.CartesianParametric().XYZ(out double x2, out double y2, out double z2, LatitudeType.Parametric, CartesianParametricCoordinate.NormalisationType.Normalised);
         double dAlpha = Math.Atan2(y1, x1);
         double dBeta = Math.Atan2(y2, x2);
         double dAxis = GeoPoint.EllipsoidMajorWGS84;
@@ -464,9 +464,9 @@ internal sealed class GCMeasure : Measure
         dTemp1 = ((((dR.Sqr() * 4 - 3) * dTemp1 * dPx * dPsq / 6 - dLon) *
                   dPsq / 4 + dPx) * dR * dPsq + dOut) * dDen * dAxis * dEsq;
 
-        return new Measurement(new Distance(dTemp1, Distance.Units.ME),
-                               new Bearing(dTemp3, AngleUnits.RADIANS),
-                               new Bearing(dTemp2 < 0 ? dTemp2 + Math.PI : dTemp2 - Math.PI, AngleUnits.RADIANS));
+        return new Measurement(new Distance(dTemp1, Distance.Units.Metres),
+                               new Bearing(dTemp3, AngleUnits.Rads),
+                               new Bearing(dTemp2 < 0 ? dTemp2 + Math.PI : dTemp2 - Math.PI, AngleUnits.Rads));
     }
 
     private static Bearing HeadingFrom_Internal(GeoPoint point1, GeoPoint point2)
@@ -490,16 +490,16 @@ internal sealed class GCMeasure : Measure
         {
             //  The bearing would actually be the reverse
             dDist = -dDist;
-            dBearingRads = (bearing + new Bearing(180.0, AngleUnits.DEGREES)).Value(AngleUnits.RADIANS);
+            dBearingRads = (bearing + new Bearing(180.0, AngleUnits.Degs)).Value(AngleUnits.Rads);
         }
         else
         {
-            dBearingRads = bearing.Value(AngleUnits.RADIANS);
+            dBearingRads = bearing.Value(AngleUnits.Rads);
         }
 
         //  Calculate the magnitudes of the vectors
         //  Must use cartesian parametric for both
-        start.CartesianParametric().XYZ(out double x1, out double y1, out double z1, LatitudeType.Geocentric, CartesianParametricCoordinate.NormalisationType.Spear);
+        start.CartesianParametric().XYZ(out double x1, out double y1, out double z1, LatitudeType.Parametric, CartesianParametricCoordinate.NormalisationType.Normalised);
         double dAlpha = Math.Atan2(y1, x1);
         double dAxis = GeoPoint.EllipsoidMajorWGS84;
         double dFlat = (GeoPoint.EllipsoidMajorWGS84 - GeoPoint.EllipsoidMinorWGS84) / GeoPoint.EllipsoidMajorWGS84;

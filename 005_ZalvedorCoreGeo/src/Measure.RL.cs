@@ -54,8 +54,8 @@ internal sealed class RhumbMeasure : Measure
         {
             // On a parallel, use the scale at the mid-latitude instead of a ratio of near-zero
             // differences.
-            q = GeoPoint.FromGeodetic((lat1 + lat2) / 2.0, 0.0, AngleUnits.Radians)
-                .MeridionalArcLengthPerMeridionalPart(AngleUnits.Radians) * dLon;
+            q = GeoPoint.FromGeodetic((lat1 + lat2) / 2.0, 0.0, AngleUnits.Rads)
+                .MeridionalArcLengthPerMeridionalPart(AngleUnits.Rads) * dLon;
         }
 
         return new Distance( /* Pythagoras */
@@ -65,15 +65,13 @@ internal sealed class RhumbMeasure : Measure
     public override GeoPoint Between(GeoPoint point1, GeoPoint point2)
     {
         point1.CartesianParametric().XYZ(out var x1, out var y1, out var z1, LatitudeType.Parametric,
-            CartesianParametricCoordinate.NormalisationType.UnitVector);
+            CartesianParametricCoordinate.NormalisationType.Normalised);
         point2.CartesianParametric().XYZ(out var x2, out var y2, out var z2, LatitudeType.Parametric,
-            CartesianParametricCoordinate.NormalisationType.UnitVector);
+            CartesianParametricCoordinate.NormalisationType.Normalised);
 
         double deltaZ = z1 - z2;
-        double temp = x1 * y2 - y1 * x2;
-        // Equal z, or a near-zero cross product of the horizontal parts, takes the averaging path
-        // below.
-        if (Math.Abs(deltaZ) < 1e-7 || Math.Abs(temp) < 1e-14)
+        // Only equal z (the same parametric latitude) takes the averaging path below.
+        if (Math.Abs(deltaZ) < 1e-7)
         {
             // points with the same parametric latitude
             double z = (z1 + z2) / 2.0;
@@ -105,7 +103,7 @@ internal sealed class RhumbMeasure : Measure
 
         // Average in meridional latitude, then convert back to geodetic, because a rhumb line is
         // straight in meridional latitude, not geodetic.
-        double psiBarRadians = GeoPoint.FromMeridional((phiRadians1 + phiRadians2) / 2.0, 0, AngleUnits.Radians)
+        double psiBarRadians = GeoPoint.FromMeridional((phiRadians1 + phiRadians2) / 2.0, 0, AngleUnits.Rads)
             .LatGeodetic.Radians;
 
         double lamBarRadians = (lamRadians1 + lamRadians2) / 2.0;
@@ -113,7 +111,7 @@ internal sealed class RhumbMeasure : Measure
         // side. Shifting it by π moves it back onto the shorter arc.
         if (Math.Abs(lamRadians1 - lamRadians2) > Math.PI) lamBarRadians += lamBarRadians < 0 ? Math.PI : -Math.PI;
 
-        return GeoPoint.FromGeodetic(psiBarRadians, lamBarRadians, AngleUnits.Radians);
+        return GeoPoint.FromGeodetic(psiBarRadians, lamBarRadians, AngleUnits.Rads);
     }
 
     public override GeoPoint Move(GeoPoint start, Bearing brg, Distance distance) =>
@@ -135,7 +133,7 @@ internal sealed class RhumbMeasure : Measure
         if (dLon > Math.PI) dLon -= Math.PI * 2.0;
         else if (dLon < -Math.PI) dLon += Math.PI * 2.0;
         // Atan2(east, north) gives the heading clockwise from north, in (-π, π].
-        return new Bearing(Math.Atan2(dLon, dMerdLat), AngleUnits.Radians);
+        return new Bearing(Math.Atan2(dLon, dMerdLat), AngleUnits.Rads);
     }
 
     private static GeoPoint EndFrom_Internal(GeoPoint start, Bearing brg, Distance dist)
@@ -149,7 +147,7 @@ internal sealed class RhumbMeasure : Measure
         Distance northings = dist * brg.Cos();
         Distance meridionalArcLength2 = start.MeridionalArcLength() + northings;
         double phiRadiians2 =
-            GeoPoint.InverseMeridionalArcLength(AngleUnits.Radians, meridionalArcLength2);
+            GeoPoint.InverseMeridionalArcLength(AngleUnits.Rads, meridionalArcLength2);
 
         Distance eastings = (dist * brg.Sin());
         double deltaLon;
@@ -159,15 +157,15 @@ internal sealed class RhumbMeasure : Measure
         // value.
         if (northings.Abs().ToMetres() > 1.0)
         {
-            z = GeoPoint.FromGeodetic(phiRadiians2, 0.0, AngleUnits.Radians).LatMeridional.Radians
+            z = GeoPoint.FromGeodetic(phiRadiians2, 0.0, AngleUnits.Rads).LatMeridional.Radians
                 - start.LatMeridional.Radians;
             deltaLon = eastings * z / northings;
         }
         else
         {
             mDelta = (phiRadians1 + phiRadiians2) / 2.0;
-            deltaLon = eastings / GeoPoint.FromGeodetic(mDelta, 0.0, AngleUnits.Radians)
-                .MeridionalArcLengthPerMeridionalPart(AngleUnits.Radians);
+            deltaLon = eastings / GeoPoint.FromGeodetic(mDelta, 0.0, AngleUnits.Rads)
+                .MeridionalArcLengthPerMeridionalPart(AngleUnits.Rads);
         }
 
         // A rhumb line needing more than half a turn of longitude is rejected as invalid rather
@@ -179,7 +177,7 @@ internal sealed class RhumbMeasure : Measure
         if (lamRadians2 < -Math.PI) lamRadians2 += Math.PI * 2.0;
         else if (lamRadians2 > Math.PI) lamRadians2 -= Math.PI * 2.0;
 
-        return GeoPoint.FromGeodetic(phiRadiians2, /* λ */ lamRadians2, AngleUnits.Radians);
+        return GeoPoint.FromGeodetic(phiRadiians2, /* λ */ lamRadians2, AngleUnits.Rads);
     }
 
 #endregion

@@ -57,10 +57,10 @@ public readonly record struct RhumbArc(GeoPoint Centre, GeoPoint StartPoint, Geo
         var cll1 = cllStart;
         var cll2 = cllThirdPointOnArc;
         var cll3 = cllEnd;
-        var rect = new CylRect(new(cll1), new(cll2));
-        var r2 = new CylRect(new(cll2), new(cll3));
+        var rect = new CylRect(new SPoint(cll1), new SPoint(cll2));
+        var r2 = new CylRect(new SPoint(cll2), new SPoint(cll3));
         rect = rect.Union(ref r2);
-        r2 = new(new(cll3), new(cll1));
+        r2 = new(new SPoint(cll3), new SPoint(cll1));
         rect = rect.Union(ref r2);
         var cllApproxCentre = rect.Centre.ToGeoPoint();
         var dLonCentre = cllApproxCentre.Lon.Degrees;

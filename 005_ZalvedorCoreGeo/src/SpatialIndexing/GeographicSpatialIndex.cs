@@ -1,4 +1,3 @@
-using Zalvedor.Core.Geo.Interfaces;
 using System.Collections;
 using System.Runtime.CompilerServices;
 

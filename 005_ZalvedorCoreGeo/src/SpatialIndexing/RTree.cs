@@ -1,5 +1,3 @@
-using Zalvedor.Core.Collections;
-using Zalvedor.Core.Monads;
 
 
 namespace Zalvedor.Core.Geo.SpatialIndexing
