@@ -584,7 +584,7 @@ public readonly struct GeoPoint :
 
 	private CartesianParametricCoordinate CartesianFromLatLonGeodetic() {
 		if (!this.IsValid)
-			return default;
+			return CartesianParametricCoordinate.FromParametric(double.NaN, double.NaN, double.NaN);
 
 		// MIL-STD-2401A, IBCH, eq 25: http://www.posc.org/Epicentral/2DCRSfoundation/7790_2DCRSfoundation_v7_5.pdf
 		double lat = Math.Atan(this.LatGeodetic.Tan() * EllipsoidOblatenessWGS84);

@@ -14,8 +14,10 @@ public static class DouglasPeucker
         public static double PixelPoint(PixelPointF q, PixelPointF p1, PixelPointF p2)
         {
             var ln = p2.DistanceTo(p1);
-            // Perpendicular distance from q to the infinite line through p1 and p2. Coincident p1
-            // and p2 make ln zero and the result infinite or NaN.
+            // Coincident p1 and p2 have no line, so the distance is to p1, as in the metric below.
+            if (ln == 0)
+                return q.DistanceTo(p1);
+            // Perpendicular distance from q to the infinite line through p1 and p2.
             var z = Math.Abs((q._x * (p2._y - p1._y)) - (q._y * (p2._x - p1._x)) + (p2._x * p1._y) - (p2._y * p1._x));
             return  z / ln;
         }

@@ -258,9 +258,9 @@ public abstract class Plane<TPoint> {
             var ptDelta = Subtract(pt1, pt0);
             var length = Length(ptDelta);
 
-            // A zero-length segment with zero distance divides 0 by 0.
+            // A zero-length segment reached with zero distance left gives its start point.
             if (length >= distance) {
-                var factor = distance / length;
+                var factor = length == 0 ? 0 : distance / length;
                 return ConstructPoint(pt0.x + factor * ptDelta.Item1, pt0.y + factor * ptDelta.Item2);
             }
 
