@@ -25,10 +25,10 @@ namespace Zalvedor.Core.Geo
         
         public SPoint(GeoPoint geoPoint)
         {
-            // The int cast truncates toward zero rather than rounding; an invalid point keeps the
+            // Rounded as COMF does for the other constructors; an invalid point keeps the
             // int.MinValue mark.
-            _lat = geoPoint.IsValid ? (int)(geoPoint.LatGeodetic.Degrees * 1e7) : int.MinValue;
-            _lon = geoPoint.IsValid ? (int)(geoPoint.Lon.Degrees * 1e7) : int.MinValue;
+            _lat = geoPoint.IsValid ? (int)Math.Round(geoPoint.LatGeodetic.Degrees * 1e7, MidpointRounding.AwayFromZero) : int.MinValue;
+            _lon = geoPoint.IsValid ? (int)Math.Round(geoPoint.Lon.Degrees * 1e7, MidpointRounding.AwayFromZero) : int.MinValue;
         }
 
         public static SPoint Parse(string s)

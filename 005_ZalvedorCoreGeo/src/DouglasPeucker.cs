@@ -51,7 +51,7 @@ public static class DouglasPeucker
         {
             var q = p.Components;
             var n = q.Length;
-            var a = p1.Components;
+            var a = (double[])p1.Components.Clone();
             var b = p2.Components;
 
             // The direction b−a; the lambda's parameter names are swapped relative to the
@@ -74,8 +74,7 @@ public static class DouglasPeucker
                 {
                     for (var c = 0; c < n; c++)
                     {
-                        // This writes into p1.Components in place, so it changes the caller's
-                        // point if Components returns its own array.
+                        // a is a copy, so the caller's point stays as it is.
                         a[c] += l[c] * i;
                     }
                 }

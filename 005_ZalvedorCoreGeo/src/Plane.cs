@@ -153,8 +153,8 @@ public abstract class Plane<TPoint> {
     }
 
     /// <summary>
-    /// The ring is always closed back to the first point, so the result is twice the signed area,
-    /// not the area; a single point gives 0.
+    /// The ring is always closed back to the first point; half the shoelace sum is the signed area,
+    /// and a single point gives 0.
     /// </summary>
     public double SignedArea(IEnumerable<TPoint> pts) {
         var sum = 0.0;
@@ -174,7 +174,7 @@ public abstract class Plane<TPoint> {
             sum += EdgeSum(prev, alpha);
         }
 
-        return sum;
+        return sum / 2;
     }
 
     /// <summary>
@@ -364,8 +364,8 @@ public abstract class Plane<TPoint> {
         var ab_P = XY(line.Item1);
         var ab_A = XY(line.Item2);
         var Lab = Math.Sqrt(Math.Pow(ab_P.Item2 - ab_A.Item2, 2) + Math.Pow(ab_A.Item1 - ab_P.Item1, 2));
-        var XmA = (ab_P.Item2 - ab_A.Item2) / Lab;
-        var YmA = (ab_A.Item1 - ab_P.Item1) / Lab;
+        var XmA = (ab_A.Item2 - ab_P.Item2) / Lab;
+        var YmA = (ab_P.Item1 - ab_A.Item1) / Lab;
         var aCd_E = ConstructPoint(ab_P.Item1 + distanceToLine * XmA, ab_P.Item2 + distanceToLine * YmA);
         var cD_F = ConstructPoint(ab_A.Item1 + distanceToLine * XmA, ab_A.Item2 + distanceToLine * YmA);
         return (aCd_E, cD_F);

@@ -29,12 +29,11 @@ public class SpatialIndex<T> where T : ISpatialObject, IEquatable<T>
     {
     }
 
-    public void AddRange(IEnumerable<T> ts) => _gsi.AddRange(ts);
+    public void AddRange(IEnumerable<T> ts) => _gsi.AddRange(ts.Where(t => !t.BoundingBox.IsEmpty));
 
     public void Add(T t)
     {
-        // Objects with an empty bounding box are silently skipped. AddRange does not apply this
-        // check.
+        // Objects with an empty bounding box are silently skipped, as in AddRange.
         if (t.BoundingBox.IsEmpty) return;
 
         _gsi.Add(t);

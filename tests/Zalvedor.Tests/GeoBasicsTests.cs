@@ -357,6 +357,7 @@ public class GeoBasicsTests
         Assert.Equal(1800000000, COMF.LonFromExtern(Math.PI, AngleUnits.Rads));
         Assert.Equal(900000000, SPoint.FromDegs(95, 0).GeodeticLatICU);
         Assert.Equal(new SPoint(0, 1800000000), new SPoint(0, -1800000000));
+        Assert.Equal(SPoint.FromDegs(21.040186, 70.224387), new SPoint(GeoPoint.FromGeodetic(21.040186, 70.224387)));
         GeoPoint gp = SPoint.FromDegs(-33.5, 151.25);
         Assert.Equal(GeoPoint.FromGeodetic(-33.5, 151.25), gp);
         // 0.02° of longitude at the equator is 1.2 NM across the antimeridian

@@ -261,6 +261,17 @@ public class GeoMeasureTests
         Assert.Single(DouglasPeucker.Simplify(new[] { new Vector2D(1, 1) }, 1.0));
     }
 
+    // A caller's vector whose Components is its own stored array.
+    sealed record StoredVector(double[] Components) : IVector<double>;
+
+    [Fact]
+    public void SimplifyLeavesACallersStoredComponentsUnchanged()
+    {
+        var pts = new[] { new StoredVector([0, 0]), new([5, 0.1]), new([1, 0.6]), new([10, 0]) };
+        Assert.Equal(pts, DouglasPeucker.Simplify(pts, 0.25));
+        Assert.Equal(new[] { 0.0, 0.0 }, pts[0].Components);
+    }
+
     [Fact]
     public void SimplifyKeepsTheCornersOfAClosedRing()
     {
@@ -296,10 +307,11 @@ public class GeoMeasureTests
     }
 
     [Fact]
-    public void PlaneSignedAreaIsTwiceTheAreaWithOrientation()
+    public void PlaneSignedAreaWithOrientation()
     {
-        Assert.Equal(32, Math.Abs(ProjectedPlane.Instance.SignedArea(Square)), 1e-9);
-        Assert.Equal(-ProjectedPlane.Instance.SignedArea(Square), ProjectedPlane.Instance.SignedArea(Square.Reverse()), 1e-9);
+        // Counter-clockwise with y up is negative.
+        Assert.Equal(-16, ProjectedPlane.Instance.SignedArea(Square), 1e-9);
+        Assert.Equal(16, ProjectedPlane.Instance.SignedArea(Square.Reverse()), 1e-9);
     }
 
     [Fact]
@@ -350,6 +362,9 @@ public class GeoMeasureTests
         Assert.Equal(2, plane.DistanceFromPointToLine(b, (Q(1, 1), Q(4, 5))), 1e-12);
         Assert.Equal(5, plane.Distance(a, b), 1e-12);
         Assert.Equal(4, plane.Distance(a, plane.CreateParallelLine(-2, (Q(1, 1), Q(4, 5))).Item1), 1e-12);
+        // Positive distance is to the right of the direction of travel.
+        var (r0, r1) = plane.CreateParallelLine(2, (Q(0, 0), Q(10, 0)));
+        Assert.Equal((0.0, -2.0, 10.0, -2.0), (r0.x, r0.y, r1.x, r1.y));
     }
 
     [Fact]

@@ -39,6 +39,10 @@ public class SpatialIndexTests
         Assert.Equal(new[] { 3 }, Ids(idx.PossiblyIntersecting(new Box(0, 0, 1, 175, -175).BoundingBox)));
         // -180..180 query also meets both halves
         Assert.Equal(new[] { 1, 3 }, Ids(idx.PossiblyIntersecting(new Box(0, -5, 5, -180, 180).BoundingBox)));
+        // AddRange skips an empty box (S > N gives CylRect.Empty) as Add does.
+        var ranged = new SpatialIndex<Box>();
+        ranged.AddRange(new[] { new Box(5, 10, 11, 20, 21), new Box(6, 1, 0, 0, 0) });
+        Assert.Empty(ranged.PossiblyIntersecting(new Box(0, -1, 1, 10, 11).BoundingBox));
 
         var gsi = new GeographicSpatialIndex<Box>(b => b.BoundingBox);
         gsi.AddRange(new[] { A, B, C, D });
