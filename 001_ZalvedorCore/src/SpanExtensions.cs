@@ -8,7 +8,7 @@ public static partial class SpanExtensions
 {
     public static int ParseInteger(this ReadOnlySpan<byte> span)
     {
-        return Utf8Parser.TryParse(span, out int result, out _) ? result : throw new FormatException();
+        return Utf8Parser.TryParse(span, out int result, out int consumed) && consumed == span.Length ? result : throw new FormatException();
     }
 
     /*
@@ -330,7 +330,7 @@ public static partial class SpanExtensions
     {
         // Unlike ParseInteger, a parse failure gives the default rather than throwing.
         return span.IsEmpty ||
-            !Utf8Parser.TryParse(span, out double result, out _) ? @default : result;
+            !Utf8Parser.TryParse(span, out double result, out int consumed) || consumed != span.Length ? @default : result;
     }
 
     public static int ParseInt(this ReadOnlySpan<char> readOnlySpan)

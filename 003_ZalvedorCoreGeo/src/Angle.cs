@@ -118,9 +118,8 @@ namespace Zalvedor.Core.Geo
             if (!IsValid) return "INVALID";
             // Null or empty means "D". Codes ignore surrounding spaces and case.
             if (string.IsNullOrEmpty(format)) format = "D";
-            format = format.Trim().ToUpper();
 
-            switch (format)
+            switch (format.Trim().ToUpper())
             {
                 case "D":
                     // Pads to three integer digits with at most one decimal: 12 gives "012°" and
@@ -128,21 +127,24 @@ namespace Zalvedor.Core.Geo
                     return string.Format(provider, "{0:000.#}°", _val);
                 case "M":
                 {
-                    // Minutes are the fractional degrees times 60. Abs keeps them positive for
-                    // negative angles, and the degree part is truncated toward zero. For example,
-                    // 12.5° gives 750 % 60 = 30, shown as "012° 30'".
-                    double d = Math.Abs(_val * 60.0 % 60.0);
-                    var i = (int)_val;
+                    // The angle is rounded to whole minutes first, so 59.5' carries into the
+                    // degrees. Abs keeps the minutes positive for negative angles, and the degree
+                    // part is truncated toward zero. For example, 12.5° gives 750 % 60 = 30, shown
+                    // as "012° 30'".
+                    double m = Math.Round(_val * 60.0, MidpointRounding.AwayFromZero);
+                    double d = Math.Abs(m % 60.0);
+                    var i = (int)(m / 60.0);
                     return string.Format(provider, "{0:000.#}° {1:F0}'", i, d);
                 }
                 case "S":
                 {
-                    // Seconds are what remains after whole minutes. For example, 12.5125° gives
-                    // 750.75 minutes, truncated to 750, so the remainder is 0.0125° × 3600 = 45,
-                    // shown as "012° 30' 45\"".
-                    double s = Math.Abs(_val - ((int)(_val * 60.0) / 60.0)) * 3600.0;
-                    double d = (int)Math.Abs(_val * 60.0 % 60.0);
-                    var i = (int)_val;
+                    // The angle is rounded to whole seconds first, so 59.5" carries into the
+                    // minutes. For example, 12.5125° gives 45045", that is 750 minutes and 45
+                    // seconds, shown as "012° 30' 45\"".
+                    double t = Math.Round(_val * 3600.0, MidpointRounding.AwayFromZero);
+                    double s = Math.Abs(t % 60.0);
+                    double d = Math.Abs((int)(t / 60.0) % 60);
+                    var i = (int)(t / 3600.0);
                     return string.Format(provider, "{0:000.#}° {1:F0}' {2:F0}\"", i, d, s);
                 }
                 case "AD":

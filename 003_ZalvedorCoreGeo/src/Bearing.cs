@@ -137,23 +137,24 @@ namespace Zalvedor.Core.Geo
         {
             if (!IsValid) return "INVALID";
             if (string.IsNullOrEmpty(format)) format = "D";
-            format = format.Trim().ToUpper();
 
-            switch (format)
+            switch (format.Trim().ToUpper())
             {
                 case "D":
                     return string.Format(provider, "{0:000.#}°", _val);
                 case "M":
                 {
-                    double d = Math.Abs(_val * 60.0 % 60.0);
-                    int i = (int)_val;
+                    double m = Math.Round(_val * 60.0, MidpointRounding.AwayFromZero);
+                    double d = Math.Abs(m % 60.0);
+                    int i = (int)(m / 60.0);
                     return string.Format(provider, "{0:000.#}° {1:F0}'", i, d);
                 }
                 case "S":
                 {
-                    double s = Math.Abs(_val - ((int)(_val * 60.0) / 60.0)) * 3600.0;
-                    double d = (int)Math.Abs(_val * 60.0 % 60.0);
-                    int i = (int)_val;
+                    double t = Math.Round(_val * 3600.0, MidpointRounding.AwayFromZero);
+                    double s = Math.Abs(t % 60.0);
+                    double d = Math.Abs((int)(t / 60.0) % 60);
+                    int i = (int)(t / 3600.0);
                     return string.Format(provider, "{0:000.#}° {1:F0}' {2:F0}\"", i, d, s);
                 }
                 case "AD":

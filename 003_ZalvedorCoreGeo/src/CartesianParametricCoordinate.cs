@@ -300,7 +300,7 @@ namespace Zalvedor.Core.Geo
         {
             // A null format is allowed. Only "VERTICAL" is recognised; any other code ignores both
             // the format and the provider.
-            format = format?.Trim().ToUpper();
+            format = format?.Trim().ToUpperInvariant();
             if (format == "VERTICAL")
             {
                 return string.Format(provider, "{0:F1}m \n {1:F1}m \n {2:F1}m", X, Y, Z);

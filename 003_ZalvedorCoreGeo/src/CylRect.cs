@@ -1204,10 +1204,13 @@ public readonly struct CylRect : IEquatable<CylRect>
 
     public override int GetHashCode()
     {
+        // Rects equal by Equals hash alike: every empty rect gives 0, and an edge at -180° hashes
+        // as one at +180°.
+        if (IsEmpty) return 0;
         return (((((_n.GetHashCode() * 397)
             + (SouthICU.GetHashCode())) * 397)
-            + (_e.GetHashCode())) * 397)
-            + (WestICU.GetHashCode());
+            + (Math.Abs(EastICU) == 1800000000 ? 1800000000 : EastICU).GetHashCode()) * 397)
+            + (Math.Abs(WestICU) == 1800000000 ? 1800000000 : WestICU).GetHashCode();
     }
 
     public static bool operator ==(CylRect lhs, CylRect rhs)

@@ -47,6 +47,8 @@ public abstract class SourceBase : ISource, IStatus
         {
             Exception? e = null;
             _cancellationTokenSource = new CancellationTokenSource();
+            // Disposing the last attempt's linked source drops its registration on ct.
+            _innerSource.Dispose();
             _innerSource = CancellationTokenSource.CreateLinkedTokenSource(ct, _cancellationTokenSource.Token);
             try
             {

@@ -114,7 +114,8 @@ public static class DouglasPeucker
         var stuff = original.ToList();
 
         var count = stuff.Count;
-        // With empty input, k is -1 and the indexer throws.
+        // Empty input has no endpoints to keep, so nothing is output.
+        if (count == 0) return;
         var array = new BitArray(count);
         var i = 0;
         var k = count - 1;

@@ -248,7 +248,7 @@ internal sealed class GCMeasure : Measure
             // A zero numerator leaves the middle value, which also avoids a zero over zero result.
             if (dNumerator != 0)
             {
-                dAlpTry = dAlpMid + 0.5 * dNumerator / dDenominator;
+                dAlpTry = dAlpMid - 0.5 * dNumerator / dDenominator;
             }
             else
             {

@@ -87,12 +87,17 @@ internal sealed class RhumbMeasure : Measure
                 double xBar = x1 * hDist2 + x2 * hDist1;
                 double yBar = y1 * hDist2 + y2 * hDist1;
 
-                // Rescale so that x² + y² + z² = 1 and the point stays on the unit sphere.
-                double rescaler = Math.Sqrt((1.0 - Math.Pow(z, 2)) / (Math.Pow(xBar, 2) + Math.Pow(yBar, 2)));
-                xBar *= rescaler;
-                yBar *= rescaler;
+                // Longitudes (nearly) half a turn apart cancel and leave no bisector, so they fall
+                // through to the meridional midpoint.
+                if (Math.Pow(xBar, 2) + Math.Pow(yBar, 2) > 1e-12)
+                {
+                    // Rescale so that x² + y² + z² = 1 and the point stays on the unit sphere.
+                    double rescaler = Math.Sqrt((1.0 - Math.Pow(z, 2)) / (Math.Pow(xBar, 2) + Math.Pow(yBar, 2)));
+                    xBar *= rescaler;
+                    yBar *= rescaler;
 
-                return GeoPoint.FromCartesianParametric(xBar, yBar, z);
+                    return GeoPoint.FromCartesianParametric(xBar, yBar, z);
+                }
             }
         }
 

@@ -60,6 +60,9 @@ public class GeoBasicsTests
     [InlineData(false, 5.5, "d ", "005.5°")]
     [InlineData(false, 12.5, "M", "012° 30'")]
     [InlineData(false, 12.5125, "S", "012° 30' 45\"")]
+    [InlineData(false, 12.9999, "M", "013° 0'")]
+    [InlineData(true, 12.99999, "S", "013° 0' 0\"")]
+    [InlineData(true, 12.5, "{0:F1} deg", "12.5 deg")]
     [InlineData(false, -10.5, "AM", "010° 30' W")]
     [InlineData(false, -90.0, "BD", "270°")]
     [InlineData(false, 1.5, "{0:F2}", "1.50")]
@@ -399,6 +402,9 @@ public class GeoBasicsTests
             .Union(new CylRect(SPoint.FromDegs(20, -170))));
         Assert.True(CylRect.FromPoints([]).IsEmpty);
         Assert.True(new CylRect(GeoPoint.Invalid).IsEmpty);
+        // Rects equal by Equals share a hash: east at +180 and -180, and differently stored empties.
+        Assert.Single(new HashSet<CylRect> { new(10, 0, 180, 170, AngleUnits.Degs), new(10, 0, -180, 170, AngleUnits.Degs) });
+        Assert.Single(new HashSet<CylRect> { CylRect.Empty, new(10, 0, 4.9999999, 5, AngleUnits.Degs) });
         Assert.True(new CylRect(30, 0, -160, 160, AngleUnits.Degs).Contains(in r));
         Assert.False(new CylRect(30, 0, 175, -175, AngleUnits.Degs).Contains(in r));
     }

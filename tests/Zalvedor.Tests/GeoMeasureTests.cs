@@ -44,6 +44,7 @@ public class GeoMeasureTests
         Near(Measure.GC.Between(P(50, -60), P(50, 0)), 54.00498, -30, 1e-4);
         Assert.Equal(London, Measure.GC.Between(London, London));
         Near(Measure.GC.Between(P(10, 20), P(10.0001, 20.0001)), 10.00005, 20.00005, 1e-7);
+        Near(Measure.GC.Between(P(0, 0), P(0, 0.7)), 0, 0.35, 3e-9);
     }
 
     [Theory]
@@ -106,6 +107,7 @@ public class GeoMeasureTests
     [InlineData(30, 170, 40, -170, 35.154766, 180)]
     [InlineData(40, 10, 40, 20, 40, 15)]
     [InlineData(40, 170, 40, -170, 40, 180)]
+    [InlineData(40, 45, 40, -135, 40, -45)]
     public void Rhumb_BetweenIsTheMidpointInMeridionalLatitude(double lat1, double lon1, double lat2, double lon2, double lat, double lon)
     {
         // e.g. isometric latitude of 60N halved, back to geodetic: 35.30969N.
@@ -248,6 +250,7 @@ public class GeoMeasureTests
         Assert.Equal(new[] { Peak[1], Peak[3] }, junk);
         Assert.Equal(Peak, DouglasPeucker.Simplify(Peak, 0.004));
         Assert.Equal(new[] { Peak[0], Peak[4] }, DouglasPeucker.Simplify(Peak, 4.1));
+        Assert.Empty(DouglasPeucker.Simplify(Array.Empty<Vector2D>(), 1.0));
     }
 
     [Fact]

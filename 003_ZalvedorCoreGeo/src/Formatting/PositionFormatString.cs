@@ -6,7 +6,7 @@ namespace Zalvedor.Core.Geo.Formatting
     {
         /// <summary>
         /// Each table is indexed by precision: D and DD hold 0 to 8, DM holds 0 to 6 and DMS holds
-        /// 0 to 4. A higher digit in a format string indexes past its table.
+        /// 0 to 4. A higher digit in a format string is a format error.
         /// </summary>
         static PositionFormatString()
         {
@@ -96,6 +96,11 @@ namespace Zalvedor.Core.Geo.Formatting
             if (precision == -1)
             {
                 return formatters?.Default;
+            }
+
+            if (precision >= formatters.Formatters.Length)
+            {
+                throw new FormatException("Invalid format string");
             }
 
             return formatters?.Formatters[precision];

@@ -240,8 +240,8 @@ namespace Zalvedor.Core.Geo.SpatialIndexing
         public void Remove(T item)
         {
             // Removal recomputes the envelopes from the current bounds; if the object's bounds
-            // have changed since insertion, the entries will not match and nothing is removed, yet
-            // the duplicate count is still lowered for a straddling result.
+            // have changed since insertion, the entries will not match and nothing is removed. The
+            // duplicate count is lowered only when a second half is removed.
             var bounds=_bounder(item);
             int r = BoundsToEnvelopes(in bounds, out var env1, out var env2);
             
@@ -250,8 +250,9 @@ namespace Zalvedor.Core.Geo.SpatialIndexing
             if (r == 2)
             {
                 en = new Entry(item, env2,true);
+                int count = _rt.Count;
                 _rt.Delete(in en);
-                Interlocked.Decrement(ref _duplicates);
+                if (_rt.Count < count) Interlocked.Decrement(ref _duplicates);
             }
         }
 
