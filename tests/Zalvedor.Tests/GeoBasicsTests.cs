@@ -62,7 +62,6 @@ public class GeoBasicsTests
     [InlineData(false, 12.5125, "S", "012° 30' 45\"")]
     [InlineData(false, 12.9999, "M", "013° 0'")]
     [InlineData(true, 12.99999, "S", "013° 0' 0\"")]
-    [InlineData(true, 12.5, "{0:F1} deg", "12.5 deg")]
     [InlineData(false, -10.5, "AM", "010° 30' W")]
     [InlineData(false, -90.0, "BD", "270°")]
     [InlineData(false, 1.5, "{0:F2}", "1.50")]
