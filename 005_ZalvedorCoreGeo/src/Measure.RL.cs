@@ -89,10 +89,11 @@ internal sealed class RhumbMeasure : Measure
 
                 // Longitudes (nearly) half a turn apart cancel and leave no bisector, so they fall
                 // through to the meridional midpoint.
-                if (Math.Pow(xBar, 2) + Math.Pow(yBar, 2) > 1e-12)
+                double barSquared = Math.Pow(xBar, 2) + Math.Pow(yBar, 2);
+                if (barSquared > 1e-12)
                 {
                     // Rescale so that x² + y² + z² = 1 and the point stays on the unit sphere.
-                    double rescaler = Math.Sqrt((1.0 - Math.Pow(z, 2)) / (Math.Pow(xBar, 2) + Math.Pow(yBar, 2)));
+                    double rescaler = Math.Sqrt((1.0 - Math.Pow(z, 2)) / barSquared);
                     xBar *= rescaler;
                     yBar *= rescaler;
 
