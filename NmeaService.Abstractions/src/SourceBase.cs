@@ -92,7 +92,7 @@ public abstract class SourceBase : ISource, IStatus
     [DoesNotReturn]
     protected async Task WaitForRestart()
     {
-        await Task.Delay(-1, _innerSource.Token);
+        await Task.Delay(Timeout.Infinite, _innerSource.Token);
         throw new OperationCanceledException();
     }
 
