@@ -84,7 +84,7 @@ namespace Zalvedor.Nautical.Nmea
             // One range per field; the count comes from the commas counted when the sentence was
             // read.
             Span<Range> ranges = stackalloc Range[sentence.NumberOfFields];
-            int colonEndIndex = 0;
+            int fieldStart = 0;
             var sentenceContent = sentence.Content;
 
             int i;
@@ -92,14 +92,14 @@ namespace Zalvedor.Nautical.Nmea
             // "GPGLL,a,b" the ranges are 0..5, 6..7 and 8..end.
             for (i = 0; i < sentence.NumberOfFields - 1; i++)
             {
-                var colon = sentenceContent.IndexOf(',');
-                ranges[i] = new Range(colonEndIndex, colonEndIndex + colon);
-                var advanceColon = colon + 1;
-                sentenceContent = sentenceContent[(advanceColon)..];
-                colonEndIndex += advanceColon;
+                var comma = sentenceContent.IndexOf(',');
+                ranges[i] = new Range(fieldStart, fieldStart + comma);
+                var pastComma = comma + 1;
+                sentenceContent = sentenceContent[pastComma..];
+                fieldStart += pastComma;
             }
             // Special case handle the last (or checksum)
-            ranges[i] = new Range(colonEndIndex, ^0);
+            ranges[i] = new Range(fieldStart, ^0);
 
             var message = new SentenceReader(sentence.Content, ranges);
             var first = message[0].AsSpan();
