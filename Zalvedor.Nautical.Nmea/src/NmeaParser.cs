@@ -149,12 +149,12 @@ namespace Zalvedor.Nautical.Nmea
                 return default;
 
             var messageSpan = msg[index..];
-            var firstAssignment = messageSpan.IndexOf(',');
+            var firstComma = messageSpan.IndexOf(',');
             // A comma right after the introducer, or none at all, means there is no type to
             // return.
-            if (firstAssignment <= 1)
+            if (firstComma <= 1)
                 return default;
-            return messageSpan.Slice(1, firstAssignment - 1);
+            return messageSpan.Slice(1, firstComma - 1);
         }
 
         /// <summary>
