@@ -101,8 +101,8 @@ namespace Zalvedor.Nautical.Nmea
             // Special case handle the last (or checksum)
             ranges[i] = new Range(fieldStart, ^0);
 
-            var message = new SentenceReader(sentence.Content, ranges);
-            var first = message[0].AsSpan();
+            var fields = new SentenceReader(sentence.Content, ranges);
+            var first = fields[0].AsSpan();
             if (!first.IsEmpty)
             {
                 // Parsers are tried in list order, and a parser that returns null or throws lets
@@ -113,7 +113,7 @@ namespace Zalvedor.Nautical.Nmea
                     {
                         try
                         {
-                            nmeaMessage = parser.Parse(ref message);
+                            nmeaMessage = parser.Parse(ref fields);
                             if (nmeaMessage != null)
                                 return true;
                         }
