@@ -209,9 +209,9 @@ public sealed record AisStaticAndVoyageRelatedData : AisMessage, IAisVesselInfo 
       byte aisVersion = bitReader.Read<byte>(2);
       uint imo = bitReader.Read<uint>(30);
       // This is the callsign: 7 six-bit characters.
-      string text = bitReader.Read6BitChars(7);
+      string callsign = bitReader.Read6BitChars(7);
       // This is the vessel name: 20 six-bit characters.
-      string text2 = bitReader.Read6BitChars(20);
+      string vesselName = bitReader.Read6BitChars(20);
       AisVesselType vesselType = (AisVesselType) bitReader.Read<byte>(8);
       ushort toBow = bitReader.Read<ushort>(9);
       ushort toStern = bitReader.Read<ushort>(9);
@@ -228,8 +228,8 @@ public sealed record AisStaticAndVoyageRelatedData : AisMessage, IAisVesselInfo 
       // This last bit is consumed only to land the position on 424. Its value is discarded.
       bitReader.Read<byte>(1);
       return new AisStaticAndVoyageRelatedData(
-         isOwnShip, messageType, repeatIndicator, mmsi, aisVersion, imo, text
-         , text2, vesselType, toBow, toStern, toPort, toStarboard, fixType, month, day, hour, minute
+         isOwnShip, messageType, repeatIndicator, mmsi, aisVersion, imo, callsign
+         , vesselName, vesselType, toBow, toStern, toPort, toStarboard, fixType, month, day, hour, minute
          , draught, destination, dataTerminalReady);
    }
 
