@@ -188,7 +188,7 @@ public sealed record AisStaticAndVoyageRelatedData : AisMessage, IAisVesselInfo 
          try {
             eta = new System.Nullable<System.DateTimeOffset>(
                new System.DateTimeOffset(
-                  year, (int) Month, (int) Day, (int) Hour, (int) Minute
+                  year, Month, Day, Hour, Minute
                   , 0, System.TimeSpan.Zero));
          } catch (System.Exception) {
             eta = default(System.Nullable<System.DateTimeOffset>);
@@ -327,7 +327,7 @@ public sealed record AisStaticAndVoyageRelatedData : AisMessage, IAisVesselInfo 
    /// </summary>
    public bool Equals(AisStaticAndVoyageRelatedData? other) {
       return (object) this == other || (
-         base.Equals((AisMessage)other) &&
+         base.Equals(other) &&
          System.Collections.Generic.EqualityComparer<byte>.Default.Equals(_aisVersion, other._aisVersion) &&
          System.Collections.Generic.EqualityComparer<uint>.Default.Equals(_imo, other._imo) &&
          System.Collections.Generic.EqualityComparer<string>.Default.Equals(_callsign, other._callsign) &&
@@ -352,7 +352,7 @@ public sealed record AisStaticAndVoyageRelatedData : AisMessage, IAisVesselInfo 
    /// Copy constructor used by 'with' expressions. Every field must be listed here, or copies
    /// silently reset it to default.
    /// </summary>
-   private AisStaticAndVoyageRelatedData(AisStaticAndVoyageRelatedData original) : base((AisMessage)original) {
+   private AisStaticAndVoyageRelatedData(AisStaticAndVoyageRelatedData original) : base(original) {
       _aisVersion = original._aisVersion;
       _imo = original._imo;
       _callsign = original._callsign;
