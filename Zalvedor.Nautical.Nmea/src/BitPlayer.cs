@@ -57,7 +57,7 @@ internal ref struct BitPlayer {
    public void WriteBit(byte bit) {
       bit &= 1;
       ref byte reference = ref _bytes[BytePosition];
-      reference = (byte) (reference | (byte) (bit << BitShift));
+      reference = (byte) (reference | (bit << BitShift));
       _bitPos++;
    }
 
@@ -105,14 +105,14 @@ internal ref struct BitPlayer {
          }
          int shift = 8 - offset % 8;
          ref byte reference = ref span[byteIndex];
-         reference = (byte) (reference | (byte) ((currentBit & 1) << shift - 1));
+         reference = (byte) (reference | ((currentBit & 1) << shift - 1));
          offset++;
       }
       return MemoryMarshal.Read<T>(span);
    }
 
    private byte CurrentBit() {
-      return (byte) (((int) _bytes[BytePosition] >> BitShift) & 1);
+      return (byte) ((_bytes[BytePosition] >> BitShift) & 1);
    }
 
    internal System.String Read6BitChars(int nChars) {
