@@ -56,8 +56,8 @@ internal ref struct BitPlayer {
    /// </summary>
    public void WriteBit(byte bit) {
       bit &= 1;
-      ref byte reference = ref _bytes[BytePosition];
-      reference = (byte) (reference | (bit << BitShift));
+      ref byte target = ref _bytes[BytePosition];
+      target = (byte) (target | (bit << BitShift));
       _bitPos++;
    }
 
@@ -104,8 +104,8 @@ internal ref struct BitPlayer {
             byteIndex = size - 1 - byteIndex;
          }
          int shift = 8 - offset % 8;
-         ref byte reference = ref span[byteIndex];
-         reference = (byte) (reference | ((currentBit & 1) << shift - 1));
+         ref byte target = ref span[byteIndex];
+         target = (byte) (target | ((currentBit & 1) << shift - 1));
          offset++;
       }
       return MemoryMarshal.Read<T>(span);
