@@ -25,7 +25,7 @@ namespace Zalvedor.Nautical.Nmea
                     nFields++;
             }
             // The checksum is computed from the content, so a created sentence always verifies.
-            return new NmeaSentence(introducer, content, (byte)checksum, nFields);
+            return new NmeaSentence(introducer, content, checksum, nFields);
         }
 
         internal NmeaSentence(char introducer, ReadOnlySpan<char> content, byte checksum, int nFields)
