@@ -53,15 +53,15 @@ namespace Zalvedor.Core.Geo {
 		private static readonly double[] s_convert_to_metres =
 			new[] {
 				1000,
-				1852 /*_NmToMetres*/,
-				1609.344 /*_SmToMetres*/,
-				1828.8 /*_DmToMetres*/,
-				185.20000000000002 /*_CbToMetres*/,
+				_NmToMetres,
+				_SmToMetres,
+				_DmToMetres,
+				_CbToMetres,
 				1,
-				0.9144 /*_YdToMetres*/,
-				0.30479999999999996 /*_FtToMetres*/,
-				0.0254 /*_InToMetres*/,
-				1.8288 /*_FmToMetres*/,
+				_YdToMetres,
+				_FtToMetres,
+				_InToMetres,
+				_FmToMetres,
 				0.001,
 				0.01
 			};
