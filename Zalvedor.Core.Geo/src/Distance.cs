@@ -148,8 +148,7 @@ namespace Zalvedor.Core.Geo {
 		/// </summary>
 		/// <param name="val">Value of the Distance in metres.</param>
 		public static Distance FromMetres(double val) {
-			var value = new Distance(val);
-			return value;
+			return new Distance(val);
 		}
 
 		/// <summary>
@@ -157,8 +156,7 @@ namespace Zalvedor.Core.Geo {
 		/// </summary>
 		/// <param name="val">Value of the Distance in nautical miles.</param>
 		public static Distance FromNauticalMiles(double val) {
-			var value = new Distance(val, Units.NauticalMiles);
-			return value;
+			return new Distance(val, Units.NauticalMiles);
 		}
 
 		/// <summary>
