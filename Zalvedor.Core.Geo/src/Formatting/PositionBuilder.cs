@@ -12,19 +12,19 @@ namespace Zalvedor.Core.Geo.Formatting
         // precision variable.
         private System.IFormatProvider _fp;
         private StringBuilder _sb;
-        private readonly PositionFormatInfo ah;
+        private readonly PositionFormatInfo _formatInfo;
         private int _precision;
         private string _pfs;
         private bool _zeroPad;
 
-        public readonly PositionFormatInfo FormatInfo { get { return ah; } }
+        public readonly PositionFormatInfo FormatInfo { get { return _formatInfo; } }
 
         public PositionBuilder(System.IFormatProvider fp, PositionFormatInfo pfi, int precision, bool zeroPad)
         {
             // A null provider falls back to the current culture, so decimal separators follow the
             // thread's culture.
             _fp = fp ?? System.Globalization.CultureInfo.CurrentCulture;
-            this.ah = pfi;
+            _formatInfo = pfi;
             _precision = precision;
             _pfs = PrecisionFormat(precision);
             _zeroPad = zeroPad;
