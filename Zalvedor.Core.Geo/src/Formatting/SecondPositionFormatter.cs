@@ -39,10 +39,10 @@ namespace Zalvedor.Core.Geo.Formatting
         /// precision 1: 34.7363 is 125050.68 s, rounded to 125050.7, giving m 2084, d 34, s 10.7
         /// and then m 44.
         /// </summary>
-        private void ExtractFractionalSeconds(double lat, out int d, out int m, out double s)
+        private void ExtractFractionalSeconds(double degs, out int d, out int m, out double s)
         {
             // convert degree measure to seconds (fractional seconds)
-            s = AbsRound(lat * 60.0 * 60.0, Precision);
+            s = AbsRound(degs * 60.0 * 60.0, Precision);
 
             // separate degrees and minutes
             m = (int)s / 60;
