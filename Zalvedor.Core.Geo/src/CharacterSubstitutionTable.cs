@@ -95,10 +95,10 @@ namespace Zalvedor.Core.Geo
             var working = inputString.Substring(iterator);
             if (string.IsNullOrEmpty(working))
                 return false;
-            foreach (var pair in SubstitutionTable[expected])
-                if (working.StartsWith(pair))
+            foreach (var symbol in SubstitutionTable[expected])
+                if (working.StartsWith(symbol))
                 {
-                    iterator += pair.Length;
+                    iterator += symbol.Length;
                     return true;
                 }
             return false;
