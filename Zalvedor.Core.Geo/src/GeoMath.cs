@@ -113,7 +113,7 @@ public static class GeoMath {
 		}
 
 		// Should only take 2-4 iterations, but do 10 just to be certain
-		for (int iSeriousLoopination = 0; iSeriousLoopination < 10; iSeriousLoopination++) {
+		for (int iteration = 0; iteration < 10; iteration++) {
 			double sinLatGeod = Math.Sin(latGeodeticRadians);
 			// (e/2)·ln((1+e·sinφ)/(1−e·sinφ)) expands as e²·sinφ·(1 + t/3 + t²/5 + …), with t =
 			// e²·sin²φ. This truncation must stay identical to the one in

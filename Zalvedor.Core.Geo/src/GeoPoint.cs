@@ -201,7 +201,7 @@ public readonly struct GeoPoint :
 		var eAccuracy = 0.000000005;
 
 		// Should only take three or four iterations, so let's do no more than 10 just to make sure we don't hang the program
-		for (int iApoplexInducingInflooping = 0; iApoplexInducingInflooping < 10; iApoplexInducingInflooping++) {
+		for (int iteration = 0; iteration < 10; iteration++) {
 			var sin2Lat = Math.Sin(2.0 * currentGuess);
 			var sin4Lat = Math.Sin(4.0 * currentGuess);
 			var sin6Lat = Math.Sin(6.0 * currentGuess);
