@@ -288,7 +288,7 @@ public readonly struct GeoPoint :
 			table = new(CharacterSubstitutionTable.CharacterTableType.AcceptsAnything);
 
 		// latitude
-		var latitude = GetGeoDistance(true, inputString, ref iterator, table);
+		var latitude = GetCoordinate(true, inputString, ref iterator, table);
 		if (!latitude.IsValid) {
 			gp = Invalid;
 			return false;
@@ -298,7 +298,7 @@ public readonly struct GeoPoint :
 		GetSymbol(CharacterSubstitutionTable.TokenType.TokLatLonSep, inputString, ref iterator, table);
 
 		// longitude
-		var longitude = GetGeoDistance(false, inputString, ref iterator, table);
+		var longitude = GetCoordinate(false, inputString, ref iterator, table);
 		if (!longitude.IsValid) {
 			//if we didn't get both, then we can't construct this
 			gp = Invalid;
@@ -318,7 +318,7 @@ public readonly struct GeoPoint :
 		return true;
 	}
 
-	private static Angle GetGeoDistance(bool isLat, string inputString, ref int iterator,
+	private static Angle GetCoordinate(bool isLat, string inputString, ref int iterator,
 		CharacterSubstitutionTable table) {
 		// Results are ignored, so the leading spaces and the lat/lon marker are all optional.
 		GetSymbol(CharacterSubstitutionTable.TokenType.TokSpace, inputString, ref iterator, table);
@@ -418,7 +418,7 @@ public readonly struct GeoPoint :
 
 		hadDecimal = false;
 
-		if (int.TryParse(sNumChars, out int iTmp)) {
+		if (int.TryParse(sNumChars, out int integerPart)) {
 			// no decimal, so it's just an integer presence
 			iterator += sNumChars.Length;
 
@@ -436,21 +436,20 @@ public readonly struct GeoPoint :
 			if (GetSymbol(CharacterSubstitutionTable.TokenType.TokDecimal, inputString, ref iterator, table)) {
 				// got a decimal separator, so it has decimals
 
-				string tmp = new(inputString[iterator..].ToCharArray()
+				string fractionDigits = new(inputString[iterator..].ToCharArray()
 					.TakeWhile(char.IsDigit).ToArray());
 				// If no digits follow the separator, TryParse of "" fails and the integer part is
 				// returned, with the separator already consumed. Example: "12." reads as 12.
-				if (double.TryParse(tmp, NumberStyles.Any, CultureInfo.InvariantCulture,
+				if (double.TryParse(fractionDigits, NumberStyles.Any, CultureInfo.InvariantCulture,
 					    out double _)) {
 					// The number is rebuilt with '.' and parsed invariantly, whatever character
 					// the table accepted as the decimal token.
-					string decOldString = sNumChars + '.' + tmp;
-					value = double.Parse(decOldString,
+					value = double.Parse(sNumChars + '.' + fractionDigits,
 						System.Globalization.NumberStyles.Any,
 						System.Globalization.CultureInfo.InvariantCulture);
 					hadDecimal = true;
 
-					iterator += tmp.Length;
+					iterator += fractionDigits.Length;
 
 					// eat junk around identifier
 					GetSymbol(CharacterSubstitutionTable.TokenType.TokSpace, inputString, ref iterator, table);
@@ -466,7 +465,7 @@ public readonly struct GeoPoint :
 				}
 			}
 
-			value = iTmp;
+			value = integerPart;
 			return true;
 		}
 		else {
@@ -551,7 +550,7 @@ public readonly struct GeoPoint :
 			dLon = 360.0 - dLon;
 
 		// Holds the larger of the two latitudes. Its cosine shrinks dLon to an east-west span.
-		var avgLat = (LatGeodetic.Degrees < other.LatGeodetic.Degrees) ? other.LatGeodetic.Degrees : LatGeodetic.Degrees;
+		var largerLat = (LatGeodetic.Degrees < other.LatGeodetic.Degrees) ? other.LatGeodetic.Degrees : LatGeodetic.Degrees;
 		// The cheap tests run first. A latitude gap alone over tolerance is distinct. If the
 		// unscaled sum is within tolerance, the cos-scaled sum is too, because cos ≤ 1, so the
 		// points are not distinct. Only the remaining cases need the cosine.
@@ -560,7 +559,7 @@ public readonly struct GeoPoint :
 		else if (((MathX.Sqr(dLat) + MathX.Sqr(dLon)) <= MathX.Sqr(eEpsilon)))
 			return false;
 		else {
-			var cosLat = Math.Cos(MathX.Rad(avgLat));
+			var cosLat = Math.Cos(MathX.Rad(largerLat));
 			return MathX.Sqr(dLat) + MathX.Sqr(cosLat) * MathX.Sqr(dLon) > MathX.Sqr(eEpsilon);
 		}
 	}
