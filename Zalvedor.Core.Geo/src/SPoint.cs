@@ -92,10 +92,7 @@ namespace Zalvedor.Core.Geo
 
             const double unitFactor = 1e7;
 
-            double lg = _lat / unitFactor;
-            double ll = _lon / unitFactor;
-
-            return GeoPoint.FromGeodetic(lg, ll);
+            return GeoPoint.FromGeodetic(_lat / unitFactor, _lon / unitFactor);
         }
 
         /// <summary>
@@ -163,11 +160,11 @@ namespace Zalvedor.Core.Geo
 
             // This takes the larger absolute latitude, not a mean, so the cosine below is the
             // smaller of the two points' values.
-            int latAverage = System.Math.Max(System.Math.Abs(_lat), System.Math.Abs(p._lat));
+            int maxAbsLat = System.Math.Max(System.Math.Abs(_lat), System.Math.Abs(p._lat));
 
             // Below 60° (600000000 units) cos is at least 0.5, so a longitude difference over
             // twice the tolerance is already too far on the ground.
-            if (latAverage < 600000000)
+            if (maxAbsLat < 600000000)
             {
                 // After wrapping lonDiff is within ±1800000000, so it fits in int.
                 int halfLonDiff = (int)lonDiff / 2;
@@ -189,7 +186,7 @@ namespace Zalvedor.Core.Geo
                 return false;
             }
 
-            double cos = System.Math.Cos(MathX.Rad(latAverage / unitFactor));
+            double cos = System.Math.Cos(MathX.Rad(maxAbsLat / unitFactor));
 
             // Longitude is shrunk by cos(latitude) for a flat approximation of ground distance.
             return (squaredLatDiff + MathX.Sqr(cos) * squaredLonDiff) > squaredTolerance;
