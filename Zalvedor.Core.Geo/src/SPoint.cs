@@ -27,8 +27,8 @@ namespace Zalvedor.Core.Geo
         {
             // Rounded as COMF does for the other constructors; an invalid point keeps the
             // int.MinValue mark.
-            _lat = geoPoint.IsValid ? (int)Math.Round(geoPoint.LatGeodetic.Degrees * 1e7, MidpointRounding.AwayFromZero) : int.MinValue;
-            _lon = geoPoint.IsValid ? (int)Math.Round(geoPoint.Lon.Degrees * 1e7, MidpointRounding.AwayFromZero) : int.MinValue;
+            _lat = geoPoint.IsValid ? (int)Math.Round(geoPoint.LatGeodetic.Degrees * COMF.Value, MidpointRounding.AwayFromZero) : int.MinValue;
+            _lon = geoPoint.IsValid ? (int)Math.Round(geoPoint.Lon.Degrees * COMF.Value, MidpointRounding.AwayFromZero) : int.MinValue;
         }
 
         public static SPoint Parse(string s)
@@ -90,7 +90,7 @@ namespace Zalvedor.Core.Geo
                 return GeoPoint.Invalid;
             }
 
-            const double unitFactor = 1e7;
+            const double unitFactor = COMF.Value;
 
             return GeoPoint.FromGeodetic(_lat / unitFactor, _lon / unitFactor);
         }
@@ -135,7 +135,7 @@ namespace Zalvedor.Core.Geo
                 return !Equals(p);
             }
 
-            const double unitFactor = 1e7;
+            const double unitFactor = COMF.Value;
 
             // One nautical mile spans one minute of latitude (1/60°). For example, a 1 NM
             // tolerance is (int)(1e7 / 60) = 166666 units.
@@ -154,9 +154,9 @@ namespace Zalvedor.Core.Geo
             // For example, 179° and -179° give raw 3580000000, which becomes -20000000 (2°).
             long rawLonDiff = (long)_lon - p._lon;
 
-            long lonDiff = rawLonDiff > 1800000000
-                ? rawLonDiff - 3600000000
-                : (rawLonDiff < -1800000000 ? rawLonDiff + 3600000000 : rawLonDiff);
+            long lonDiff = rawLonDiff > COMF.MaxLon
+                ? rawLonDiff - COMF.MaxLonRange
+                : (rawLonDiff < -COMF.MaxLon ? rawLonDiff + COMF.MaxLonRange : rawLonDiff);
 
             // This takes the larger absolute latitude, not a mean, so the cosine below is the
             // smaller of the two points' values.
@@ -209,7 +209,7 @@ namespace Zalvedor.Core.Geo
         {
             // -180° and +180° are the same meridian, folded the same way as ==, so equal points
             // hash alike.
-            int lon = _lon == -1800000000 ? 1800000000 : _lon;
+            int lon = _lon == -COMF.MaxLon ? COMF.MaxLon : _lon;
 
             return _lat * 397 ^ lon;
         }
@@ -217,9 +217,9 @@ namespace Zalvedor.Core.Geo
         public static bool operator ==(SPoint l, SPoint r)
         {
             // -180° and +180° longitude compare equal.
-            int leftLon = l._lon == -1800000000 ? 1800000000 : l._lon;
+            int leftLon = l._lon == -COMF.MaxLon ? COMF.MaxLon : l._lon;
 
-            int rightLon = r._lon == -1800000000 ? 1800000000 : r._lon;
+            int rightLon = r._lon == -COMF.MaxLon ? COMF.MaxLon : r._lon;
 
             return l._lat == r._lat && leftLon == rightLon;
         }
