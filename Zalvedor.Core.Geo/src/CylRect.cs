@@ -127,60 +127,59 @@ public readonly struct CylRect : IEquatable<CylRect>
         }
 
         // radius as an angle of latitude in ICU, with a 1% margin
-        double ab = radius.Value(Distance.Units.NauticalMiles) / 60.0 * 1.01 * 1e7;
-        // nSouthKT becomes the north bound and nSouthLT the south bound.
-        double nSouthKT = sp.GeodeticLatICU + ab;
-        double nSouthLT = sp.GeodeticLatICU - ab;
+        double latRadiusICU = radius.Value(Distance.Units.NauticalMiles) / 60.0 * 1.01 * 1e7;
+        double north = sp.GeodeticLatICU + latRadiusICU;
+        double south = sp.GeodeticLatICU - latRadiusICU;
 
         // A circle reaching a pole covers every longitude there, so the rect takes all longitudes
         // and the south edge is clamped.
-        if (nSouthKT > 9e8)
+        if (north > 9e8)
         {
-            if (nSouthLT < -9e8) nSouthLT = -900000000;
+            if (south < -9e8) south = -900000000;
 
             // covers the north pole, so all longitudes
-            this = FromICU(900000000, (int)nSouthLT, 1800000000, -1800000000);
+            this = FromICU(900000000, (int)south, 1800000000, -1800000000);
             return;
         }
         else
         {
-            if (nSouthLT < -9e8)
+            if (south < -9e8)
             {
                 // covers the south pole, so all longitudes
-                this = FromICU((int)nSouthKT, -900000000, 1800000000, -1800000000);
+                this = FromICU((int)north, -900000000, 1800000000, -1800000000);
                 return;
             }
 
             // Half-width in longitude ICU. The per-mile scale grows towards the poles because
             // meridians converge.
-            double a = radius.Value(Distance.Units.NauticalMiles) * CComfPerNm.ComfPerNmLon(sp);
+            double lonHalfWidthICU = radius.Value(Distance.Units.NauticalMiles) * CComfPerNm.ComfPerNmLon(sp);
 
-            double r = 1.8e9;
+            double maxLonICU = 1.8e9;
             // A half-width of 180° or more on each side reaches all longitudes.
-            if (a >= r)
+            if (lonHalfWidthICU >= maxLonICU)
             {
-                this = FromICU((int)nSouthKT, (int)nSouthLT, 1800000000, -1800000000);
+                this = FromICU((int)north, (int)south, 1800000000, -1800000000);
                 return;
             }
 
-            double nEastKT = sp.LonICU + a;
-            double nWestLT = sp.LonICU - a;
+            double east = sp.LonICU + lonHalfWidthICU;
+            double west = sp.LonICU - lonHalfWidthICU;
 
             // normalise
-            double s = 3.6e9;
+            double fullCircleICU = 3.6e9;
             // Each edge is out of range by less than 360°, so one step brings it back. An east
             // edge wrapped past +180° ends up west of the west edge, which marks a crossing rect.
-            if (nEastKT > r)
+            if (east > maxLonICU)
             {
-                nEastKT -= s;
+                east -= fullCircleICU;
             }
 
-            if (nWestLT < -r)
+            if (west < -maxLonICU)
             {
-                nWestLT += s;
+                west += fullCircleICU;
             }
 
-            this = FromICU((int)nSouthKT, (int)nSouthLT, (int)nEastKT, (int)nWestLT);
+            this = FromICU((int)north, (int)south, (int)east, (int)west);
         }
     }
 
