@@ -332,51 +332,51 @@ public readonly struct CylRect : IEquatable<CylRect>
 
             if (LonRangeICU < 3.5e9)
             {
-                double nmidi = Centre.LonDegs;
+                double midLon = Centre.LonDegs;
 
-                double nil = WestICU / 1e7;
-                double iif = EastICU / 1e7;
-                double inf = NorthICU / 1e7;
-                double ing = SouthICU / 1e7;
+                double west = WestICU / 1e7;
+                double east = EastICU / 1e7;
+                double north = NorthICU / 1e7;
+                double south = SouthICU / 1e7;
 
                 return new List<GeoPoint>()
                 {
-                    GeoPoint.FromGeodetic(inf, nil, AngleUnits.Degs),
-                    GeoPoint.FromGeodetic(inf, nmidi, AngleUnits.Degs),
-                    GeoPoint.FromGeodetic(inf, iif, AngleUnits.Degs),
-                    GeoPoint.FromGeodetic(ing, iif, AngleUnits.Degs),
-                    GeoPoint.FromGeodetic(ing, nmidi, AngleUnits.Degs),
-                    GeoPoint.FromGeodetic(ing, nil, AngleUnits.Degs)
+                    GeoPoint.FromGeodetic(north, west, AngleUnits.Degs),
+                    GeoPoint.FromGeodetic(north, midLon, AngleUnits.Degs),
+                    GeoPoint.FromGeodetic(north, east, AngleUnits.Degs),
+                    GeoPoint.FromGeodetic(south, east, AngleUnits.Degs),
+                    GeoPoint.FromGeodetic(south, midLon, AngleUnits.Degs),
+                    GeoPoint.FromGeodetic(south, west, AngleUnits.Degs)
                 };
             }
             else
             {
                 // 8 vertices to be safe round the back
-                double nmidi = Centre.LonDegs;
+                double midLon = Centre.LonDegs;
 
-                double ninewl = WestICU / 1e7;
+                double west = WestICU / 1e7;
                 // Centre ±60° wrapped back into -180°..180°. Example: a centre of -150° gives
                 // -210°, which becomes 150°. Every edge step then stays at or below 120°.
-                double newmidi40l = nmidi + (nmidi - 60 <= -180 ? 300 : -60);
+                double midLonWest = midLon + (midLon - 60 <= -180 ? 300 : -60);
 
-                double newmidi40f = nmidi + (nmidi + 60 >= 180 ? -300 : 60);
+                double midLonEast = midLon + (midLon + 60 >= 180 ? -300 : 60);
 
-                double nieif = EastICU / 1e7;
+                double east = EastICU / 1e7;
 
-                double inf = NorthICU / 1e7;
-                double ing = SouthICU / 1e7;
+                double north = NorthICU / 1e7;
+                double south = SouthICU / 1e7;
 
                 return new List<GeoPoint>()
                 {
-                    GeoPoint.FromGeodetic(inf, ninewl, AngleUnits.Degs),
-                    GeoPoint.FromGeodetic(inf, newmidi40l, AngleUnits.Degs),
-                    GeoPoint.FromGeodetic(inf, newmidi40f, AngleUnits.Degs),
-                    GeoPoint.FromGeodetic(inf, nieif, AngleUnits.Degs),
+                    GeoPoint.FromGeodetic(north, west, AngleUnits.Degs),
+                    GeoPoint.FromGeodetic(north, midLonWest, AngleUnits.Degs),
+                    GeoPoint.FromGeodetic(north, midLonEast, AngleUnits.Degs),
+                    GeoPoint.FromGeodetic(north, east, AngleUnits.Degs),
 
-                    GeoPoint.FromGeodetic(ing, nieif, AngleUnits.Degs),
-                    GeoPoint.FromGeodetic(ing, newmidi40f, AngleUnits.Degs),
-                    GeoPoint.FromGeodetic(ing, newmidi40l, AngleUnits.Degs),
-                    GeoPoint.FromGeodetic(ing, ninewl, AngleUnits.Degs),
+                    GeoPoint.FromGeodetic(south, east, AngleUnits.Degs),
+                    GeoPoint.FromGeodetic(south, midLonEast, AngleUnits.Degs),
+                    GeoPoint.FromGeodetic(south, midLonWest, AngleUnits.Degs),
+                    GeoPoint.FromGeodetic(south, west, AngleUnits.Degs),
                    };
             }
 
