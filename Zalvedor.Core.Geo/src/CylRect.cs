@@ -575,25 +575,25 @@ public readonly struct CylRect : IEquatable<CylRect>
             {
                 // both are west: they always overlap across the antimeridian,
                 // and may overlap a second time away from it
-                int nEOKTN1;
-                int nWOLTN1;
+                int nEast1;
+                int nWest1;
                 // Both rects contain the antimeridian, so they always share the part from the
                 // later west edge round to the earlier east edge.
-                nEOKTN1 = Math.Min(EastICU, otherRect.EastICU);
-                nWOLTN1 = Math.Max(WestICU, otherRect.WestICU);
-                rectOut1 = FromICU(nMinNorthKT, nMaxSouthLT, nEOKTN1, nWOLTN1);
+                nEast1 = Math.Min(EastICU, otherRect.EastICU);
+                nWest1 = Math.Max(WestICU, otherRect.WestICU);
+                rectOut1 = FromICU(nMinNorthKT, nMaxSouthLT, nEast1, nWest1);
 
-                int EKTW;
-                int nWLTE;
+                int nEast2;
+                int nWest2;
                 // A second overlap exists where one rect's east edge reaches past the other's west
                 // edge. Example: 100°..50° and 0°..-100° overlap at 100°..-100° and again at
                 // 0°..50°.
-                EKTW = Math.Max(EastICU, otherRect.EastICU);
-                nWLTE = Math.Min(WestICU, otherRect.WestICU);
+                nEast2 = Math.Max(EastICU, otherRect.EastICU);
+                nWest2 = Math.Min(WestICU, otherRect.WestICU);
 
-                if (EKTW >= nWLTE)
+                if (nEast2 >= nWest2)
                 {
-                    rectOut2 = FromICU(nMinNorthKT, nMaxSouthLT, EKTW, nWLTE);
+                    rectOut2 = FromICU(nMinNorthKT, nMaxSouthLT, nEast2, nWest2);
                     return 2;
                 }
                 else
@@ -612,8 +612,8 @@ public readonly struct CylRect : IEquatable<CylRect>
     /// <returns></returns>
     public IEnumerable<CylRect> Intersection(CylRect otherRect)
     {
-        int l = Intersection(out var rectOut1, out var rectOut2, in otherRect);
-        for (int i = 0; i < l; i++)
+        int count = Intersection(out var rectOut1, out var rectOut2, in otherRect);
+        for (int i = 0; i < count; i++)
         {
             // This is an iterator, so the intersection is computed on the first MoveNext, not at
             // the call.
@@ -688,22 +688,22 @@ public readonly struct CylRect : IEquatable<CylRect>
             }
             else
             {
-                long nSouthern = (((long)NorthICU + (long)SouthICU) / 2);
+                long centreLat = (((long)NorthICU + SouthICU) / 2);
                 // Long sums avoid int overflow. A crossing rect's plain average lies on the
                 // opposite side of the globe, hence the 180° shift. Example: west 160°, east -170°
                 // gives -5° - 180° = -185°, normalised to 175°.
-                long nWestern = (((long)EastICU + (long)WestICU) / 2 - ((EastICU < WestICU) ? 1800000000 : 0));
+                long centreLon = (((long)EastICU + WestICU) / 2 - ((EastICU < WestICU) ? 1800000000 : 0));
 
                 // Normalise if necessary
-                if (nWestern > 1800000000)
+                if (centreLon > 1800000000)
                 {
-                    nWestern -= 3600000000;
+                    centreLon -= 3600000000;
                 }
-                if (nWestern < -1800000000)
+                if (centreLon < -1800000000)
                 {
-                    nWestern += 3600000000;
+                    centreLon += 3600000000;
                 }
-                return new SPoint((int)nSouthern, (int)nWestern);
+                return new SPoint((int)centreLat, (int)centreLon);
             }
         }
     }
@@ -726,18 +726,18 @@ public readonly struct CylRect : IEquatable<CylRect>
         long nSumE_W = LonRangeICU;
 
         // latitude nearest the equator
-        int n1;
+        int latNearestEquator;
         // The latitude nearest the equator has the widest longitude scale in the rect, so the
         // estimate is not too small.
         if (SouthICU >= 0)
-            n1 = SouthICU;
+            latNearestEquator = SouthICU;
         else if (NorthICU <= 0)
-            n1 = -NorthICU;
+            latNearestEquator = -NorthICU;
         else
-            n1 = 0;
+            latNearestEquator = 0;
 
         // 60 nm per degree, with a 2% margin
-        return new Distance(Math.Sqrt((double)nSumN_S * (double)nSumN_S + (double)nSumE_W * (double)nSumE_W * MathX.Sqr(Math.Cos(MathX.Rad(n1 / 1e7)))) * 60
+        return new Distance(Math.Sqrt((double)nSumN_S * nSumN_S + (double)nSumE_W * nSumE_W * MathX.Sqr(Math.Cos(MathX.Rad(latNearestEquator / 1e7)))) * 60
                     * 1.02 / 1e7, Distance.Units.NauticalMiles);
     }
 
