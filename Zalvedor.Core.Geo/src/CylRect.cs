@@ -1090,87 +1090,87 @@ public readonly struct CylRect : IEquatable<CylRect>
         // Works on a number line: an interval whose east is below its west has 3.6e9 added to its
         // east, so each reads west..east with east >= west and values below 5.4e9. Example:
         // 170°..-170° becomes 1.7e9..1.9e9.
-        long nMinaKT = west1;
-        long nMinbKT = east1;
-        long nMincLT = west2;
-        long nMindLT = east2;
+        long a = west1;
+        long b = east1;
+        long c = west2;
+        long d = east2;
 
         // unwrap easterlies past the antimeridian
-        if (nMinbKT < nMinaKT)
+        if (b < a)
         {
-            nMinbKT += 3600000000;
+            b += 3600000000;
         }
 
-        if (nMindLT < nMincLT)
+        if (d < c)
         {
-            nMindLT += 3600000000;
+            d += 3600000000;
         }
 
         // After this the first interval (a..b) starts no further east than the second (c..d).
-        if (nMinaKT > nMincLT)
+        if (a > c)
         {
             // order the intervals by their west edge
-            long temp = nMincLT;
-            nMincLT = nMinaKT;
-            nMinaKT = temp;
-            temp = nMindLT;
-            nMindLT = nMinbKT;
-            nMinbKT = temp;
+            long temp = c;
+            c = a;
+            a = temp;
+            temp = d;
+            d = b;
+            b = temp;
         }
         // If d <= b the second interval lies inside the first, and the first is returned
         // unchanged.
-        if (nMindLT > nMinbKT)
+        if (d > b)
         {
             // Overlapping or touching: the result runs from a to d, and is the whole circle once d
             // reaches a plus 360°.
-            if (nMincLT <= nMinbKT)
+            if (c <= b)
             {
-                if (nMindLT >= nMinaKT + 3600000000L)
+                if (d >= a + 3600000000L)
                 {
                     // covers all longitudes
                     wOut = -1800000000;
                     eOut = 1800000000;
                     return;
                 }
-                nMinbKT = nMindLT;
+                b = d;
             }
             else
             {
                 // The second interval runs on round the circle past the first's west edge, so the
                 // result starts at c and ends at whichever east edge reaches further.
-                if (nMindLT >= nMinaKT + 3600000000L)
+                if (d >= a + 3600000000L)
                 {
-                    nMinaKT = nMincLT;
-                    nMinbKT = Math.Max(nMinbKT, nMindLT - 3600000000L);
+                    a = c;
+                    b = Math.Max(b, d - 3600000000L);
                 }
                 else
                 {
                     // bridge the smaller gap
-                    long nLie1 = nMincLT - nMinbKT;
-                    long nLie2 = 3600000000L + nMinaKT - nMindLT;
-                    // On a tie nLie2 is the gap that gets bridged.
-                    if (nLie1 >= nLie2)
+                    long gap1 = c - b;
+                    long gap2 = 3600000000L + a - d;
+                    // On a tie gap2 is the gap that gets bridged.
+                    if (gap1 >= gap2)
                     {
-                        nMinaKT = nMincLT;
+                        a = c;
                     }
                     else
                     {
-                        nMinbKT = nMindLT;
+                        b = d;
                     }
                 }
             }
         }
 
         // Unwrapped values stay below 5.4e9, so one subtraction brings each back within ±1.8e9.
-        if (nMinaKT > 1800000000L)
-            nMinaKT -= 3600000000L;
+        if (a > 1800000000L)
+            a -= 3600000000L;
 
-        if (nMinbKT > 1800000000L)
-            nMinbKT -= 3600000000L;
+        if (b > 1800000000L)
+            b -= 3600000000L;
 
 
-        wOut = (int)nMinaKT;
-        eOut = (int)nMinbKT;
+        wOut = (int)a;
+        eOut = (int)b;
     }
 
     public override bool Equals(object? o)
