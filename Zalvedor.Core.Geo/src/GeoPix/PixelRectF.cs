@@ -24,7 +24,7 @@ namespace Zalvedor.Core.Geo.GeoPix
         /// Int edges become floats, and magnitudes beyond 2^24 may lose their low bits.
         /// </summary>
         public PixelRectF(PixelRect rect)
-            : this((float)rect._left, (float)rect._top, (float)rect._right, (float)rect._bottom)
+            : this(rect._left, rect._top, rect._right, rect._bottom)
         {
         }
 
