@@ -55,19 +55,19 @@ namespace Zalvedor.Core.Geo
         public override int GetHashCode() => _xyz.GetHashCode();
 
         // Values in different latitude forms
-        public Vector3D XYZ(LatitudeType e, NormalisationType n)
+        public Vector3D XYZ(LatitudeType latitudeType, NormalisationType normalisation)
         {
-            XYZ(out double x, out double y, out double z, e, n);
+            XYZ(out double x, out double y, out double z, latitudeType, normalisation);
             return new Vector3D(x, y, z);
         }
 
-        public void XYZ(out double x, out double y, out double z, LatitudeType e, NormalisationType n)
+        public void XYZ(out double x, out double y, out double z, LatitudeType latitudeType, NormalisationType normalisation)
         {
             Vector3D xyz = _xyz;
-            switch (e)
+            switch (latitudeType)
             {
                 case LatitudeType.Parametric:
-                    if (n == NormalisationType.Normalised)
+                    if (normalisation == NormalisationType.Normalised)
                     {
                         var normalised = xyz.Normalised();
                         x = normalised.X;
@@ -82,10 +82,10 @@ namespace Zalvedor.Core.Geo
                     }
                     break;
                 case LatitudeType.Geocentric:
-                    CartesianGeocentricFromCartesianParametric(this, out x, out y, out z, n);
+                    CartesianGeocentricFromCartesianParametric(this, out x, out y, out z, normalisation);
                     break;
                 case LatitudeType.Geodetic:
-                    CartesianGeodeticFromCartesianParametric(this, out x, out y, out z, n);
+                    CartesianGeodeticFromCartesianParametric(this, out x, out y, out z, normalisation);
                     break;
                 default:
                     throw new InvalidOperationException("Type of latitude not recognised");
