@@ -78,7 +78,7 @@ public readonly struct CylRect : IEquatable<CylRect>
         // stays the non-crossing way. The sums are long because 1.8e9 plus a longitude can exceed
         // int.MaxValue. Example: 170° and -170° are 340° apart, so west is 170° and east is -170°,
         // a 20° rect.
-        if ((point1.LonICU > point2.LonICU) ? 1800000000L + point2.LonICU < point1.LonICU : 1800000000L + point1.LonICU < point2.LonICU)
+        if ((point1.LonICU > point2.LonICU) ? MaxLonInt64 + point2.LonICU < point1.LonICU : MaxLonInt64 + point1.LonICU < point2.LonICU)
         {
             _e = Math.Min(point1.LonICU, point2.LonICU) + 1;
             _w = Math.Max(point1.LonICU, point2.LonICU);
@@ -135,10 +135,10 @@ public readonly struct CylRect : IEquatable<CylRect>
         // and the south edge is clamped.
         if (north > 9e8)
         {
-            if (south < -9e8) south = -900000000;
+            if (south < -9e8) south = -MaxLat;
 
             // covers the north pole, so all longitudes
-            this = FromICU(900000000, (int)south, 1800000000, -1800000000);
+            this = FromICU(MaxLat, (int)south, MaxLon, -MaxLon);
             return;
         }
         else
@@ -146,7 +146,7 @@ public readonly struct CylRect : IEquatable<CylRect>
             if (south < -9e8)
             {
                 // covers the south pole, so all longitudes
-                this = FromICU((int)north, -900000000, 1800000000, -1800000000);
+                this = FromICU((int)north, -MaxLat, MaxLon, -MaxLon);
                 return;
             }
 
@@ -158,7 +158,7 @@ public readonly struct CylRect : IEquatable<CylRect>
             // A half-width of 180° or more on each side reaches all longitudes.
             if (lonHalfWidthICU >= maxLonICU)
             {
-                this = FromICU((int)north, (int)south, 1800000000, -1800000000);
+                this = FromICU((int)north, (int)south, MaxLon, -MaxLon);
                 return;
             }
 
@@ -201,7 +201,7 @@ public readonly struct CylRect : IEquatable<CylRect>
     {
         // The chained constructor has set the fields before this check; any comf other than
         // 10000000 throws.
-        if (comf != 10000000)
+        if (comf != COMF.Value)
         {
             throw new InvalidOperationException("Non-standard comf not supported");
         }
@@ -238,7 +238,7 @@ public readonly struct CylRect : IEquatable<CylRect>
     {
         // A non-crossing interval from -180° to +180°; the intersection code recognises this form
         // as all longitudes.
-        return FromICU(900000000, -900000000, 1800000000, -1800000000);
+        return FromICU(MaxLat, -MaxLat, MaxLon, -MaxLon);
     }
 
     public static CylRect Empty { get { return _empty; } }
@@ -259,9 +259,9 @@ public readonly struct CylRect : IEquatable<CylRect>
     {
         // Only latitudes are checked. Longitudes are stored as given, and north equal to south is
         // allowed.
-        if ((northGeodeticICU < -900000000)
+        if ((northGeodeticICU < -MaxLat)
             || (northGeodeticICU < southGeodeticICU)
-            || (southGeodeticICU < -900000000))
+            || (southGeodeticICU < -MaxLat))
         {
             return Empty;
         }
@@ -431,7 +431,7 @@ public readonly struct CylRect : IEquatable<CylRect>
             // A crossing span adds the full circle. Example: west 170°, east -170° gives 3.6e9 -
             // 1.7e9 - 1.7e9 + 1 = 2e8 + 1, about 20°. This is long because the whole world spans
             // 3.6e9 + 1.
-            return 1800000000 * 2L + EastICU - WestICU + 1;
+            return MaxLonRange + EastICU - WestICU + 1;
         }
     }
 
@@ -507,7 +507,7 @@ public readonly struct CylRect : IEquatable<CylRect>
 
                 // The crossing rect is split into other.West..180° and -180°..other.East, and each
                 // piece is clipped against this rect.
-                nEKTF = Math.Min(EastICU, 1800000000);
+                nEKTF = Math.Min(EastICU, MaxLon);
                 nWLTF = Math.Max(WestICU, otherRect.WestICU);
                 if (nEKTF >= nWLTF)
                 {
@@ -516,7 +516,7 @@ public readonly struct CylRect : IEquatable<CylRect>
                 }
 
                 int nEKTS = Math.Min(EastICU, otherRect.EastICU);
-                int nWLTS = Math.Max(WestICU, -1800000000);
+                int nWLTS = Math.Max(WestICU, -MaxLon);
                 if (nEKTS >= nWLTS)
                 {
                     if (no > 0)
@@ -545,7 +545,7 @@ public readonly struct CylRect : IEquatable<CylRect>
                 int nWLTF;
 
                 // This rect is split at the antimeridian the same way and clipped against other.
-                nEKTF = Math.Min(1800000000, otherRect.EastICU);
+                nEKTF = Math.Min(MaxLon, otherRect.EastICU);
                 nWLTF = Math.Max(WestICU, otherRect.WestICU);
                 if (nEKTF >= nWLTF)
                 {
@@ -554,7 +554,7 @@ public readonly struct CylRect : IEquatable<CylRect>
                 }
 
                 int nEKTS = Math.Min(EastICU, otherRect.EastICU);
-                int nWLTS = Math.Max(-1800000000, otherRect.WestICU);
+                int nWLTS = Math.Max(-MaxLon, otherRect.WestICU);
                 if (nEKTS >= nWLTS)
                 {
                     if (no > 0)
@@ -692,16 +692,16 @@ public readonly struct CylRect : IEquatable<CylRect>
                 // Long sums avoid int overflow. A crossing rect's plain average lies on the
                 // opposite side of the globe, hence the 180° shift. Example: west 160°, east -170°
                 // gives -5° - 180° = -185°, normalised to 175°.
-                long centreLon = (((long)EastICU + WestICU) / 2 - ((EastICU < WestICU) ? 1800000000 : 0));
+                long centreLon = (((long)EastICU + WestICU) / 2 - ((EastICU < WestICU) ? MaxLon : 0));
 
                 // Normalise if necessary
-                if (centreLon > 1800000000)
+                if (centreLon > MaxLon)
                 {
-                    centreLon -= 3600000000;
+                    centreLon -= MaxLonRange;
                 }
-                if (centreLon < -1800000000)
+                if (centreLon < -MaxLon)
                 {
-                    centreLon += 3600000000;
+                    centreLon += MaxLonRange;
                 }
                 return new SPoint((int)centreLat, (int)centreLon);
             }
@@ -957,10 +957,10 @@ public readonly struct CylRect : IEquatable<CylRect>
             // normalise
             if (latICU < 9e8 - nNorth)
                 nNorth += latICU;
-            else nNorth = 900000000;
+            else nNorth = MaxLat;
             if (latICU < 9e8 + nSouth)
                 nSouth -= latICU;
-            else nSouth = -900000000;
+            else nSouth = -MaxLat;
 
             // A shrink past zero height moves both edges halfway towards each other. When the gap
             // is odd they stay one unit apart, and FromICU returns Empty.
@@ -989,22 +989,22 @@ public readonly struct CylRect : IEquatable<CylRect>
 
                 // normalise
                 if (nEast > 1.8e9)
-                    nEast -= 3600000000L;
+                    nEast -= MaxLonRange;
                 if (nEast < -1.8e9)
-                    nEast += 3600000000L;
+                    nEast += MaxLonRange;
 
                 nWest -= nLonChange;
 
                 // normalise
                 if (nWest > 1.8e9)
-                    nWest -= 3600000000L;
+                    nWest -= MaxLonRange;
                 if (nWest < -1.8e9)
-                    nWest += 3600000000L;
+                    nWest += MaxLonRange;
             }
             else
             {
-                nEast = 1800000000L;
-                nWest = -1800000000L;
+                nEast = MaxLonInt64;
+                nWest = -MaxLonInt64;
             }
         }
 
@@ -1025,13 +1025,13 @@ public readonly struct CylRect : IEquatable<CylRect>
 
         // The latitude shift is cut short at a pole, so the height is kept but the rect moves less
         // than asked.
-        if (nNorth + nChangeLats > 900000000L)
+        if (nNorth + nChangeLats > MaxLatInt64)
         {
-            nChangeLats = 900000000L - nNorth;
+            nChangeLats = MaxLatInt64 - nNorth;
         }
-        else if (nSouth + nChangeLats < -900000000L)
+        else if (nSouth + nChangeLats < -MaxLatInt64)
         {
-            nChangeLats = -900000000L - nSouth;
+            nChangeLats = -MaxLatInt64 - nSouth;
         }
 
         nNorth += nChangeLats;
@@ -1044,21 +1044,21 @@ public readonly struct CylRect : IEquatable<CylRect>
         // The shift is within ±3.6e9 and the edges within ±1.8e9, so one wrap restores the range.
         if (nEast > 1.8e9)
         {
-            nEast -= 3600000000;
+            nEast -= MaxLonRange;
         }
         else if (nEast < -1.8e9)
         {
-            nEast += 3600000000;
+            nEast += MaxLonRange;
         }
 
         nWest += nChangeLons;
         if (nWest > 1.8e9)
         {
-            nWest -= 3600000000;
+            nWest -= MaxLonRange;
         }
         else if (nWest < -1.8e9)
         {
-            nWest += 3600000000;
+            nWest += MaxLonRange;
         }
 
         return FromICU((int)nNorth, (int)nSouth, (int)nEast, (int)nWest);
@@ -1098,12 +1098,12 @@ public readonly struct CylRect : IEquatable<CylRect>
         // unwrap easterlies past the antimeridian
         if (b < a)
         {
-            b += 3600000000;
+            b += MaxLonRange;
         }
 
         if (d < c)
         {
-            d += 3600000000;
+            d += MaxLonRange;
         }
 
         // After this the first interval (a..b) starts no further east than the second (c..d).
@@ -1125,11 +1125,11 @@ public readonly struct CylRect : IEquatable<CylRect>
             // reaches a plus 360°.
             if (c <= b)
             {
-                if (d >= a + 3600000000L)
+                if (d >= a + MaxLonRange)
                 {
                     // covers all longitudes
-                    wOut = -1800000000;
-                    eOut = 1800000000;
+                    wOut = -MaxLon;
+                    eOut = MaxLon;
                     return;
                 }
                 b = d;
@@ -1138,16 +1138,16 @@ public readonly struct CylRect : IEquatable<CylRect>
             {
                 // The second interval runs on round the circle past the first's west edge, so the
                 // result starts at c and ends at whichever east edge reaches further.
-                if (d >= a + 3600000000L)
+                if (d >= a + MaxLonRange)
                 {
                     a = c;
-                    b = Math.Max(b, d - 3600000000L);
+                    b = Math.Max(b, d - MaxLonRange);
                 }
                 else
                 {
                     // bridge the smaller gap
                     long gap1 = c - b;
-                    long gap2 = 3600000000L + a - d;
+                    long gap2 = MaxLonRange + a - d;
                     // On a tie gap2 is the gap that gets bridged.
                     if (gap1 >= gap2)
                     {
@@ -1162,11 +1162,11 @@ public readonly struct CylRect : IEquatable<CylRect>
         }
 
         // Unwrapped values stay below 5.4e9, so one subtraction brings each back within ±1.8e9.
-        if (a > 1800000000L)
-            a -= 3600000000L;
+        if (a > MaxLonInt64)
+            a -= MaxLonRange;
 
-        if (b > 1800000000L)
-            b -= 3600000000L;
+        if (b > MaxLonInt64)
+            b -= MaxLonRange;
 
 
         wOut = (int)a;
@@ -1192,10 +1192,10 @@ public readonly struct CylRect : IEquatable<CylRect>
         {
             // +180° and -180° both denote the antimeridian, so they compare equal.
             if ((EastICU == other.EastICU) ||
-                ((Math.Abs(EastICU) == 1800000000) && (Math.Abs(other.EastICU) == 1800000000)))
+                ((Math.Abs(EastICU) == MaxLon) && (Math.Abs(other.EastICU) == MaxLon)))
             {
                 return (WestICU == other.WestICU) ||
-                    ((Math.Abs(WestICU) == 1800000000) && (Math.Abs(other.WestICU) == 1800000000));
+                    ((Math.Abs(WestICU) == MaxLon) && (Math.Abs(other.WestICU) == MaxLon));
             }
         }
         return false;
@@ -1208,8 +1208,8 @@ public readonly struct CylRect : IEquatable<CylRect>
         if (IsEmpty) return 0;
         return (((((_n.GetHashCode() * 397)
             + (SouthICU.GetHashCode())) * 397)
-            + (Math.Abs(EastICU) == 1800000000 ? 1800000000 : EastICU).GetHashCode()) * 397)
-            + (Math.Abs(WestICU) == 1800000000 ? 1800000000 : WestICU).GetHashCode();
+            + (Math.Abs(EastICU) == MaxLon ? MaxLon : EastICU).GetHashCode()) * 397)
+            + (Math.Abs(WestICU) == MaxLon ? MaxLon : WestICU).GetHashCode();
     }
 
     public static bool operator ==(CylRect lhs, CylRect rhs)
@@ -1250,7 +1250,7 @@ public readonly struct CylRect : IEquatable<CylRect>
         {
             // Integer division truncates toward zero before Abs, so -0.5° and 0.5° both use entry
             // 0. All latitudes of 80° and above use entry 80 (81°).
-            return ComfValues[MathX.Limit(Math.Abs(sp.GeodeticLatICU / 10000000), 0,
+            return ComfValues[MathX.Limit(Math.Abs(sp.GeodeticLatICU / COMF.Value), 0,
                 numEntriesInLookupTable - 1)];
         }
     }
