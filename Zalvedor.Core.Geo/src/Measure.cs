@@ -27,15 +27,15 @@ public abstract partial class Measure {
             return targetStart;
         }
 
-        var flag = Distance.FromMetres(0.01);
+        var minTolerance = Distance.FromMetres(0.01);
         GeoPoint tstart = targetStart;
         GeoPoint tend = targetEnd;
-        double d = 0.99;
+        double damping = 0.99;
         while (true) {
-            var successBrg = GeoLineExtensions.HeadingFrom(targetMetric, tstart, tend);
-            var bearii = GeoLineExtensions.HeadingFrom(this, tstart, start);
-            var bearii1 = successBrg - bearii;
-            var cosDev = bearii1.Cos();
+            var lineBearing = GeoLineExtensions.HeadingFrom(targetMetric, tstart, tend);
+            var bearingToStart = GeoLineExtensions.HeadingFrom(this, tstart, start);
+            var deviation = lineBearing - bearingToStart;
+            var cosDev = deviation.Cos();
             var distToTrialA1 = Length(tstart, start);
 
 
@@ -53,9 +53,7 @@ public abstract partial class Measure {
                     alternativePerpErr *= -1;
                 }
 
-                var dx = 60.0;
-                var den = Angle.FromRadians(alternativePerpErr);
-                perpErr = new Distance(dx * den.Degrees, Distance.Units.NauticalMiles);
+                perpErr = new Distance(60.0 * Angle.FromRadians(alternativePerpErr).Degrees, Distance.Units.NauticalMiles);
             }
             else {
                 perpErr = cosDev * distToTrialA1;
@@ -63,31 +61,31 @@ public abstract partial class Measure {
 
             // Tolerance is 1 cm or one millionth of the distance, whichever is larger; at 100 km
             // that is 10 cm.
-            var operand = Distance.Max(new[] { flag, 1e-6 * distToTrialA1 });
+            var tolerance = Distance.Max(new[] { minTolerance, 1e-6 * distToTrialA1 });
             // Beyond 9000 km the tolerance is relaxed to a flat 200 m.
             if (distToTrialA1 > Distance.FromMetres(9e6)) {
-                operand = Distance.FromMetres(200);
+                tolerance = Distance.FromMetres(200);
             }
 
-            if (perpErr.Abs() < operand) {
+            if (perpErr.Abs() < tolerance) {
                 return tstart;
             }
 
             {
                 // If both trial points sit at the same pole, every bearing from them is
                 // meaningless, so the pole at the start point's longitude is returned.
-                var p1 = tstart.LatGeodetic;
-                if (p1.Degrees > 89.9999999) {
-                    p1 = tend.LatGeodetic;
-                    if (p1.Degrees > 89.9999999) {
+                var lat = tstart.LatGeodetic;
+                if (lat.Degrees > 89.9999999) {
+                    lat = tend.LatGeodetic;
+                    if (lat.Degrees > 89.9999999) {
                         return GeoPoint.FromGeodetic(Angle.FromDegrees(90), start.Lon);
                     }
                 }
 
-                p1 = tstart.LatGeodetic;
-                if (p1.Degrees < -89.9999999) {
-                    p1 = tend.LatGeodetic;
-                    if (p1.Degrees < -89.9999999) {
+                lat = tstart.LatGeodetic;
+                if (lat.Degrees < -89.9999999) {
+                    lat = tend.LatGeodetic;
+                    if (lat.Degrees < -89.9999999) {
                         return GeoPoint.FromGeodetic(Angle.FromDegrees(-90), start.Lon);
                     }
                 }
@@ -96,39 +94,39 @@ public abstract partial class Measure {
             // A forward step halves the damping factor (not below about 0.0001), a backward one
             // grows it by 5% (up to about 0.9), which damps oscillation around the answer.
             if (perpErr > Distance.Zero) {
-                if (d > 0.0001) {
-                    d *= 0.5;
+                if (damping > 0.0001) {
+                    damping *= 0.5;
                 }
             }
-            else if (d < 0.9) {
-                d *= 1.05;
+            else if (damping < 0.9) {
+                damping *= 1.05;
             }
 
-            perpErr *= d;
+            perpErr *= damping;
             // The second trial point sits at 99% of the step so a heading can be taken between the
-            // two; when the step is under 1 unit, it is pushed 10 m back toward the search point
+            // two; when the step is under 1 km, it is pushed 10 m back toward the search point
             // so the two never coincide.
             var dErr2 = 0.99 * perpErr;
-            if (perpErr.Abs() < new Distance(1, 0)) {
+            if (perpErr.Abs() < new Distance(1, Distance.Units.Kilometres)) {
                 dErr2 += Distance.FromMetres(dErr2 > Distance.Zero ? -10 : 10);
             }
 
             {
                 var searchPoint = tstart;
-                tstart = targetMetric.Move(searchPoint, successBrg, perpErr);
+                tstart = targetMetric.Move(searchPoint, lineBearing, perpErr);
 
                 // A step that lands on an invalid point is halved until it lands on a valid one.
                 while (!tstart.IsValid) {
                     perpErr *= 0.5;
                     dErr2 *= 0.5;
-                    tstart = targetMetric.Move(searchPoint, successBrg, perpErr);
+                    tstart = targetMetric.Move(searchPoint, lineBearing, perpErr);
                 }
 
-                tend = targetMetric.Move(searchPoint, successBrg, dErr2);
+                tend = targetMetric.Move(searchPoint, lineBearing, dErr2);
 
                 while (!tend.IsValid) {
                     dErr2 *= 0.5;
-                    tend = targetMetric.Move(searchPoint, successBrg, dErr2);
+                    tend = targetMetric.Move(searchPoint, lineBearing, dErr2);
                 }
             }
         }
