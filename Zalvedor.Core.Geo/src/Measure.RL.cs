@@ -102,14 +102,14 @@ internal sealed class RhumbMeasure : Measure
             }
         }
 
-        double phiRadians1 = point1.LatMeridional.Radians;
+        double psiRadians1 = point1.LatMeridional.Radians;
         double lamRadians1 = point1.Lon.Radians;
-        double phiRadians2 = point2.LatMeridional.Radians;
+        double psiRadians2 = point2.LatMeridional.Radians;
         double lamRadians2 = point2.Lon.Radians;
 
         // Average in meridional latitude, then convert back to geodetic, because a rhumb line is
         // straight in meridional latitude, not geodetic.
-        double psiBarRadians = GeoPoint.FromMeridional((phiRadians1 + phiRadians2) / 2.0, 0, AngleUnits.Rads)
+        double phiBarRadians = GeoPoint.FromMeridional((psiRadians1 + psiRadians2) / 2.0, 0, AngleUnits.Rads)
             .LatGeodetic.Radians;
 
         double lamBarRadians = (lamRadians1 + lamRadians2) / 2.0;
@@ -117,7 +117,7 @@ internal sealed class RhumbMeasure : Measure
         // side. Shifting it by π moves it back onto the shorter arc.
         if (Math.Abs(lamRadians1 - lamRadians2) > Math.PI) lamBarRadians += lamBarRadians < 0 ? Math.PI : -Math.PI;
 
-        return GeoPoint.FromGeodetic(psiBarRadians, lamBarRadians, AngleUnits.Rads);
+        return GeoPoint.FromGeodetic(phiBarRadians, lamBarRadians, AngleUnits.Rads);
     }
 
     public override GeoPoint Move(GeoPoint start, Bearing brg, Distance distance) =>
@@ -129,12 +129,12 @@ internal sealed class RhumbMeasure : Measure
 
     private static Bearing HeadingFrom_Internal(GeoPoint point1, GeoPoint point2)
     {
-        double phiRadians1 = point1.LatMeridional.Radians;
+        double psiRadians1 = point1.LatMeridional.Radians;
         double lamRadians1 = point1.Lon.Radians;
-        double phiRadians2 = point2.LatMeridional.Radians;
+        double psiRadians2 = point2.LatMeridional.Radians;
         double lamRadians2 = point2.Lon.Radians;
 
-        double dMerdLat = phiRadians2 - phiRadians1;
+        double dMerdLat = psiRadians2 - psiRadians1;
         double dLon = lamRadians2 - lamRadians1;
         if (dLon > Math.PI) dLon -= Math.PI * 2.0;
         else if (dLon < -Math.PI) dLon += Math.PI * 2.0;
@@ -152,25 +152,25 @@ internal sealed class RhumbMeasure : Measure
 
         Distance northings = dist * brg.Cos();
         Distance meridionalArcLength2 = start.MeridionalArcLength() + northings;
-        double phiRadiians2 =
+        double phiRadians2 =
             GeoPoint.InverseMeridionalArcLength(AngleUnits.Rads, meridionalArcLength2);
 
         Distance eastings = (dist * brg.Sin());
         double deltaLon;
-        double z, mDelta;
+        double dPsi, midLat;
         // Above 1 m of north-south travel, use the ratio of meridional latitude to arc length.
         // Otherwise treat the path as a parallel, to avoid dividing by a near-zero northings
         // value.
         if (northings.Abs().ToMetres() > 1.0)
         {
-            z = GeoPoint.FromGeodetic(phiRadiians2, 0.0, AngleUnits.Rads).LatMeridional.Radians
+            dPsi = GeoPoint.FromGeodetic(phiRadians2, 0.0, AngleUnits.Rads).LatMeridional.Radians
                 - start.LatMeridional.Radians;
-            deltaLon = eastings * z / northings;
+            deltaLon = eastings * dPsi / northings;
         }
         else
         {
-            mDelta = (phiRadians1 + phiRadiians2) / 2.0;
-            deltaLon = eastings / GeoPoint.FromGeodetic(mDelta, 0.0, AngleUnits.Rads)
+            midLat = (phiRadians1 + phiRadians2) / 2.0;
+            deltaLon = eastings / GeoPoint.FromGeodetic(midLat, 0.0, AngleUnits.Rads)
                 .MeridionalArcLengthPerMeridionalPart(AngleUnits.Rads);
         }
 
@@ -183,7 +183,7 @@ internal sealed class RhumbMeasure : Measure
         if (lamRadians2 < -Math.PI) lamRadians2 += Math.PI * 2.0;
         else if (lamRadians2 > Math.PI) lamRadians2 -= Math.PI * 2.0;
 
-        return GeoPoint.FromGeodetic(phiRadiians2, /* λ */ lamRadians2, AngleUnits.Rads);
+        return GeoPoint.FromGeodetic(phiRadians2, /* λ */ lamRadians2, AngleUnits.Rads);
     }
 
 #endregion
