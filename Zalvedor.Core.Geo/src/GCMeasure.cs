@@ -471,8 +471,7 @@ internal sealed class GCMeasure : Measure
 
     private static Bearing HeadingFrom_Internal(GeoPoint point1, GeoPoint point2)
     {
-        Measurement measure = CalculateLengthAndBearings(point1, point2);
-        return measure.StartBearing;
+        return CalculateLengthAndBearings(point1, point2).StartBearing;
     }
 
     /// <summary>
@@ -518,8 +517,8 @@ internal sealed class GCMeasure : Measure
         }
         double dW = dR;
         double dU = z1;
-        double dPi = dW * dSin;
-        double dInverse = -dPi.Sqr() + 1.0;
+        double dEffSin = dW * dSin;
+        double dInverse = -dEffSin.Sqr() + 1.0;
         double dCalpha = Math.Sqrt((1.0 / dEsq.Sqr() - 1.0) * dInverse + 1.0) + 1;
         dCalpha = (dCalpha - 2.0) / dCalpha;
         double dDen = 1.0 - dCalpha;
@@ -547,13 +546,13 @@ internal sealed class GCMeasure : Measure
         } while (iLoop < 100 && Math.Abs(dTemp - dDen) > 5E-14);
 
         dS = dW * dInterCos * dCos - dU * dInterSin;
-        dDen = Math.Sqrt(dPi.Sqr() + dS.Sqr());
+        dDen = Math.Sqrt(dEffSin.Sqr() + dS.Sqr());
         dPsq = dU * dInterCos + dW * dInterSin * dCos;
         double dLatitude = Math.Atan2(dPsq, dDen);
         dDen = dW * dInterCos - dU * dInterSin * dCos;
         dCoeff = Math.Atan2(dInterSin * dSin, dDen);
         dDen = ((-3 * dInverse + 4) * dFlat + 4) * dInverse * dFlat / 16;
-        dPsq = ((dCos2 * dInterCos * dDen + dDa) * dInterSin * dDen + dTemp) * dPi;
+        dPsq = ((dCos2 * dInterCos * dDen + dDa) * dInterSin * dDen + dTemp) * dEffSin;
         double dLongitude = dAlpha + dCoeff - (1.0 - dDen) * dPsq * dFlat;
         double dCosLat = Math.Cos(dLatitude);
         x1 = dCosLat * Math.Cos(dLongitude);
@@ -569,22 +568,22 @@ internal sealed class GCMeasure : Measure
     /// </summary>
     private bool ShortWayRound(double dLon1, double dLonMid, double dLon2)
     {
-        double dSRde;
-        double dLRe;
-        dSRde = Math.Abs(dLon1 - dLonMid);
-        if (dSRde > 180d)
+        double dStartLeg;
+        double dEndLeg;
+        dStartLeg = Math.Abs(dLon1 - dLonMid);
+        if (dStartLeg > 180d)
         {
             //	Almost certainly wrong, so return value other side 360
-            dSRde = 360.0 - dSRde;
+            dStartLeg = 360.0 - dStartLeg;
         }
 
-        dLRe = Math.Abs(dLon2 - dLonMid);
-        if (dLRe > 180d)
+        dEndLeg = Math.Abs(dLon2 - dLonMid);
+        if (dEndLeg > 180d)
         {
-            dLRe = 360.0 - dLRe;
+            dEndLeg = 360.0 - dEndLeg;
         }
 
-        return (dSRde + dLRe) <= 180d;
+        return (dStartLeg + dEndLeg) <= 180d;
     }
 
     /// <summary>
