@@ -148,21 +148,21 @@ public class BoundsOperations :
     /// infinity to the matching edge, so a clipped value is never infinite while the limits are
     /// finite.
     /// </summary>
-    private void Clip(double xmin, double xmax, double ymin, double ymax, ref ProjectedPointD projectedPointF)
+    private void Clip(double xmin, double xmax, double ymin, double ymax, ref ProjectedPointD point)
     {
-        projectedPointF.x = projectedPointF.x < xmin ? xmin :
-            projectedPointF.x > xmax ? xmax : projectedPointF.x;
-        projectedPointF.y = projectedPointF.y < ymin ? ymin :
-            projectedPointF.y > ymax ? ymax : projectedPointF.y;
+        point.x = point.x < xmin ? xmin :
+            point.x > xmax ? xmax : point.x;
+        point.y = point.y < ymin ? ymin :
+            point.y > ymax ? ymax : point.y;
         // NaN fails both comparisons above, so a NaN coordinate passes through unclipped.
-        if (double.IsInfinity(projectedPointF.x))
+        if (double.IsInfinity(point.x))
         {
-            projectedPointF.x = double.IsPositiveInfinity(projectedPointF.x) ? xmax : xmin;
+            point.x = double.IsPositiveInfinity(point.x) ? xmax : xmin;
         }
 
-        if (double.IsInfinity(projectedPointF.y))
+        if (double.IsInfinity(point.y))
         {
-            projectedPointF.y = double.IsPositiveInfinity(projectedPointF.y) ? ymax : ymin;
+            point.y = double.IsPositiveInfinity(point.y) ? ymax : ymin;
         }
     }
 
@@ -230,20 +230,20 @@ public class BoundsOperations :
     /// <summary>
     /// Same clamping as the double overload, using float limits.
     /// </summary>
-    private void Clip(float xmin, float xmax, float ymin, float ymax, ref PixelPointF projectedPointF)
+    private void Clip(float xmin, float xmax, float ymin, float ymax, ref PixelPointF point)
     {
-        projectedPointF._x = projectedPointF._x < xmin ? xmin :
-            projectedPointF._x > xmax ? xmax : projectedPointF._x;
-        projectedPointF._y = projectedPointF._y < ymin ? ymin :
-            projectedPointF._y > ymax ? ymax : projectedPointF._y;
-        if (double.IsInfinity(projectedPointF._x))
+        point._x = point._x < xmin ? xmin :
+            point._x > xmax ? xmax : point._x;
+        point._y = point._y < ymin ? ymin :
+            point._y > ymax ? ymax : point._y;
+        if (double.IsInfinity(point._x))
         {
-            projectedPointF._x = float.IsPositiveInfinity(projectedPointF._x) ? xmax : xmin;
+            point._x = float.IsPositiveInfinity(point._x) ? xmax : xmin;
         }
 
-        if (double.IsInfinity(projectedPointF._y))
+        if (double.IsInfinity(point._y))
         {
-            projectedPointF._y = float.IsPositiveInfinity(projectedPointF._y) ? ymax : ymin;
+            point._y = float.IsPositiveInfinity(point._y) ? ymax : ymin;
         }
     }
 
@@ -376,17 +376,17 @@ public class BoundsOperations :
 
     public void DeconstructPoint(PixelPointF pt, out double x, out double y)
     {
-        x = (double)pt._x;
-        y = (double)pt._y;
+        x = pt._x;
+        y = pt._y;
     }
 
-    public void CreatePoint(double xMin, double yMin, out ProjectedPointD pp)
+    public void CreatePoint(double x, double y, out ProjectedPointD pp)
     {
-        pp = new ProjectedPointD(xMin, yMin);
+        pp = new ProjectedPointD(x, y);
     }
-    public void CreatePoint(double xMin, double yMin, out PixelPointF pp)
+    public void CreatePoint(double x, double y, out PixelPointF pp)
     {
         // Narrowing to float can lose precision for large projected values.
-        pp = new PixelPointF((float)xMin, (float)yMin);
+        pp = new PixelPointF((float)x, (float)y);
     }
 }

@@ -89,10 +89,10 @@ namespace Zalvedor.Core.Geo
         /// <summary>
         /// Creates a point
         /// </summary>
-        /// <param name="xMin">For geodetic points this is a latitude</param>
-        /// <param name="yMin">Again this is for geodetic points, and is a longitude</param>
+        /// <param name="x">For geodetic points this is a latitude</param>
+        /// <param name="y">Again this is for geodetic points, and is a longitude</param>
         /// <param name="point"></param>
-        void CreatePoint(double xMin, double yMin, out T point);
+        void CreatePoint(double x, double y, out T point);
     }
 
 }
