@@ -147,9 +147,9 @@ public abstract class Plane<TPoint> {
     /// clockwise order when y points up.
     /// </summary>
     double EdgeSum(TPoint ptA, TPoint ptB) {
-        var (ptB_x, ptB_y) = XY(ptA);
-        var (ptE_x, ptE_y) = XY(ptB);
-        return (ptE_x - ptB_x) * (ptE_y + ptB_y);
+        var (ax, ay) = XY(ptA);
+        var (bx, by) = XY(ptB);
+        return (bx - ax) * (by + ay);
     }
 
     /// <summary>
@@ -195,16 +195,16 @@ public abstract class Plane<TPoint> {
                 first = false;
             }
 
-            var xii = x1 - x0;
-            var yii = y1 - y0;
-            var q = cx * yii - xii * cy;
+            var dx = x1 - x0;
+            var dy = y1 - y0;
+            var q = cx * dy - dx * cy;
 
             a += q;
-            x += (cx + xii) * q;
-            y += (cy + yii) * q;
+            x += (cx + dx) * q;
+            y += (cy + dy) * q;
 
-            cx = xii;
-            cy = yii;
+            cx = dx;
+            cy = dy;
         }
 
         // A degenerate or zero-area shape falls back to the midpoint of the first and last points;
@@ -295,19 +295,19 @@ public abstract class Plane<TPoint> {
     /// segment.
     /// </summary>
     public bool Intersect((TPoint, TPoint) segment1, (TPoint, TPoint) segment2, out TPoint intersection) {
-        var ab_P = XY(segment1.Item1);
-        var ab_A = XY(segment1.Item2);
-        var a32 = XY(segment2.Item1);
-        var cd_E = XY(segment2.Item2); // point 2 & 3 from segment 2
+        var pA = XY(segment1.Item1);
+        var pB = XY(segment1.Item2);
+        var pC = XY(segment2.Item1);
+        var pD = XY(segment2.Item2); // point 2 & 3 from segment 2
 
         // Line AB represented as a1x + b1y = c1
-        var a1 = ab_A.Item2 - ab_P.Item2;
-        var b1 = ab_P.Item1 - ab_A.Item1;
-        var c1 = a1 * ab_P.Item1 + b1 * ab_P.Item2;
+        var a1 = pB.Item2 - pA.Item2;
+        var b1 = pA.Item1 - pB.Item1;
+        var c1 = a1 * pA.Item1 + b1 * pA.Item2;
         // Line CD represented as a2x + b2y = c2
-        var a2 = cd_E.Item2 - a32.Item2;
-        var b2 = a32.Item1 - cd_E.Item1;
-        var c2 = a2 * a32.Item1 + b2 * a32.Item2;
+        var a2 = pD.Item2 - pC.Item2;
+        var b2 = pC.Item1 - pD.Item1;
+        var c2 = a2 * pC.Item1 + b2 * pC.Item2;
 
         var determinant = a1 * b2 - a2 * b1;
 
@@ -326,20 +326,20 @@ public abstract class Plane<TPoint> {
     /// As Intersect, but parallel lines yield the default point instead of false.
     /// </summary>
     public TPoint StrictIntersect((TPoint, TPoint) segment1, (TPoint, TPoint) segment2) {
-        var ab_P = XY(segment1.Item1);
-        var ab_A = XY(segment1.Item2);
-        var a32 = XY(segment2.Item1);
-        var cd_E = XY(segment2.Item2); // point 2 & 3 from segment 2
+        var pA = XY(segment1.Item1);
+        var pB = XY(segment1.Item2);
+        var pC = XY(segment2.Item1);
+        var pD = XY(segment2.Item2); // point 2 & 3 from segment 2
 
         // Line AB represented as a1x + b1y = c1
-        var a1 = ab_A.Item2 - ab_P.Item2;
-        var b1 = ab_P.Item1 - ab_A.Item1;
-        var c1 = a1 * ab_P.Item1 + b1 * ab_P.Item2;
+        var a1 = pB.Item2 - pA.Item2;
+        var b1 = pA.Item1 - pB.Item1;
+        var c1 = a1 * pA.Item1 + b1 * pA.Item2;
 
         // Line CD represented as a2x + b2y = c2
-        var a2 = cd_E.Item2 - a32.Item2;
-        var b2 = a32.Item1 - cd_E.Item1;
-        var c2 = a2 * a32.Item1 + b2 * a32.Item2;
+        var a2 = pD.Item2 - pC.Item2;
+        var b2 = pC.Item1 - pD.Item1;
+        var c2 = a2 * pC.Item1 + b2 * pC.Item2;
 
         var determinant = a1 * b2 - a2 * b1;
 
@@ -352,8 +352,8 @@ public abstract class Plane<TPoint> {
         var ptA_XY = XY(line.Item1);
         var ptB_XY = XY(line.Item2);
         var dNumerator = Math.Abs((ptB_XY.Item2 - ptA_XY.Item2) * ptXY.Item1 - (ptB_XY.Item1 - ptA_XY.Item1) * ptXY.Item2 + ptB_XY.Item1 * ptA_XY.Item2 - ptB_XY.Item2 * ptA_XY.Item1);
-        var dDeno2 = Math.Sqrt(Math.Pow(ptB_XY.Item2 - ptA_XY.Item2, 2) + Math.Pow(ptB_XY.Item1 - ptA_XY.Item1, 2));
-        return dNumerator / dDeno2;
+        var dDenominator = Math.Sqrt(Math.Pow(ptB_XY.Item2 - ptA_XY.Item2, 2) + Math.Pow(ptB_XY.Item1 - ptA_XY.Item1, 2));
+        return dNumerator / dDenominator;
     }
 
     /// <summary>
@@ -361,13 +361,13 @@ public abstract class Plane<TPoint> {
     /// right of the direction from the first to the second point, with y up.
     /// </summary>
     public (TPoint, TPoint) CreateParallelLine(double distanceToLine, (TPoint, TPoint) line) {
-        var ab_P = XY(line.Item1);
-        var ab_A = XY(line.Item2);
-        var Lab = Math.Sqrt(Math.Pow(ab_P.Item2 - ab_A.Item2, 2) + Math.Pow(ab_A.Item1 - ab_P.Item1, 2));
-        var XmA = (ab_A.Item2 - ab_P.Item2) / Lab;
-        var YmA = (ab_P.Item1 - ab_A.Item1) / Lab;
-        var aCd_E = ConstructPoint(ab_P.Item1 + distanceToLine * XmA, ab_P.Item2 + distanceToLine * YmA);
-        var cD_F = ConstructPoint(ab_A.Item1 + distanceToLine * XmA, ab_A.Item2 + distanceToLine * YmA);
-        return (aCd_E, cD_F);
+        var pA = XY(line.Item1);
+        var pB = XY(line.Item2);
+        var length = Math.Sqrt(Math.Pow(pA.Item2 - pB.Item2, 2) + Math.Pow(pB.Item1 - pA.Item1, 2));
+        var nx = (pB.Item2 - pA.Item2) / length;
+        var ny = (pA.Item1 - pB.Item1) / length;
+        var start = ConstructPoint(pA.Item1 + distanceToLine * nx, pA.Item2 + distanceToLine * ny);
+        var end = ConstructPoint(pB.Item1 + distanceToLine * nx, pB.Item2 + distanceToLine * ny);
+        return (start, end);
     }
 }
