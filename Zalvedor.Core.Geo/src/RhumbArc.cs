@@ -13,9 +13,8 @@ public readonly record struct RhumbArc(GeoPoint Centre, GeoPoint StartPoint, Geo
     /// with invalid members.
     /// </summary>
     public static RhumbArc From3Points(GeoPoint a, GeoPoint b, GeoPoint c) {
-        var q = CentreOfSmallCircle(a, b, c, out var centre, out var ℛ, out var Σ, out var _);
-        var x = new RhumbArc(centre, a, c, ℛ, Σ);
-        return x;
+        _ = CentreOfSmallCircle(a, b, c, out var centre, out var radius, out var arcSize, out var _);
+        return new RhumbArc(centre, a, c, radius, arcSize);
     }
 
     /// <summary>

@@ -19,7 +19,6 @@ public readonly record struct RhumbArcInterpolation(GeoPoint Centre, GeoPoint St
     /// </summary>
     public GeoPoint Interpolate(double p) {
         var b = StartBearing + (ArcSize * p).Bearing();
-        var x = RhumbLine.Measure.Move(Centre, b, Radius);
-        return x;
+        return RhumbLine.Measure.Move(Centre, b, Radius);
     }
 }
