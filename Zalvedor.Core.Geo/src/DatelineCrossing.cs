@@ -43,7 +43,7 @@ public static class DatelineExtensions
 
         // A positive difference over 180 means the start is east of the end in raw degrees, so the
         // route leaves eastward across 180.
-        var d = dLon > 180 ? CrossingDirection.East : CrossingDirection.West;
+        var direction = dLon > 180 ? CrossingDirection.East : CrossingDirection.West;
 
         while (Math.Abs(dLon) > 180)
         {
@@ -55,7 +55,7 @@ public static class DatelineExtensions
             if (Math.Abs(lon - 180) < 1e-7)
             {
                 // start or end on the dateline.
-                return new DatelineCrossing(d, latm);
+                return new DatelineCrossing(direction, latm);
             }
 
             var l1 = Math.Abs(endLat - startLat);
@@ -67,7 +67,7 @@ public static class DatelineExtensions
             {
                 // split points are identical, probably any of the results will do, but
                 // we must terminate.
-                return new DatelineCrossing(d, latm);
+                return new DatelineCrossing(direction, latm);
             }
 
             var useFirst = Math.Sign(line.Start.Lon.Degrees) != Math.Sign(gp.Lon.Degrees);
