@@ -111,16 +111,16 @@ public static class DouglasPeucker
     public static void Simplify<TPoint>(IEnumerable<TPoint> original, DistanceMetric<TPoint> distanceMetric,
         double tolerance, Action<TPoint> output, Action<TPoint>? junk = null)
     {
-        var stuff = original.ToList();
+        var points = original.ToList();
 
-        var count = stuff.Count;
+        var count = points.Count;
         // Empty input has no endpoints to keep, so nothing is output.
         if (count == 0) return;
-        var array = new BitArray(count);
+        var keep = new BitArray(count);
         var i = 0;
         var k = count - 1;
         Stack<int>? stack = new();
-        array[i] = array[k] = true;
+        keep[i] = keep[k] = true;
         // With a single point i and k are both 0, so the loop is skipped and that point is output.
         while (k > 0)
         {
@@ -128,7 +128,7 @@ public static class DouglasPeucker
             var maxIndex = 0;
             for (var index = i + 1; index < k; index++)
             {
-                var distance = distanceMetric(stuff[index], stuff[i], stuff[k]);
+                var distance = distanceMetric(points[index], points[i], points[k]);
                 // Written as !(distance > d) so that NaN distances are never chosen as the
                 // farthest point.
                 if (!(distance > d))
@@ -142,7 +142,7 @@ public static class DouglasPeucker
 
             if (d > tolerance)
             {
-                array[maxIndex] = true;
+                keep[maxIndex] = true;
                 // Saves the right-hand segment [i, k] for later, where k is the maxIndex being
                 // pushed, and then continues on the left-hand part.
                 stack.Push(i);
@@ -163,8 +163,8 @@ public static class DouglasPeucker
 
         for (var ix = 0; ix < count; ix++)
         {
-            var act = array[ix] ? output : junk;
-            act?.Invoke(stuff[ix]);
+            var act = keep[ix] ? output : junk;
+            act?.Invoke(points[ix]);
         }
     }
 
