@@ -20,19 +20,19 @@ namespace Zalvedor.Core.Geo.SpatialIndexing
         /// </summary>
         public struct Entry : ISpatialData,IEquatable<Entry>
         {
-            readonly T t;
+            readonly T _key;
             readonly bool straddle;
             readonly Envelope _env;
 
-            public Entry(T tee,Envelope envelope,bool straddles=false)
+            public Entry(T key,Envelope envelope,bool straddles=false)
             {
-                t = tee;
+                _key = key;
                 _env = envelope;
                 straddle = straddles;
 
             }
 
-            public T Key => t;
+            public T Key => _key;
 
             public bool Straddles => straddle;
 
@@ -51,7 +51,7 @@ namespace Zalvedor.Core.Geo.SpatialIndexing
                 // Entries match only when key, straddle flag and envelope all agree, so the two
                 // halves of one straddling object are distinct entries and can be deleted
                 // separately.
-                if(EqualityComparer<T>.Default.Equals(t, other.t))
+                if(EqualityComparer<T>.Default.Equals(_key, other._key))
                 {
                     if(straddle==other.straddle)
                     {
@@ -70,7 +70,7 @@ namespace Zalvedor.Core.Geo.SpatialIndexing
             public override int GetHashCode()
             {
                 int hashCode = -1054007853;
-                hashCode = hashCode * -1521134295 + EqualityComparer<T>.Default.GetHashCode(t);
+                hashCode = hashCode * -1521134295 + EqualityComparer<T>.Default.GetHashCode(_key);
                 hashCode = hashCode * -1521134295 + straddle.GetHashCode();
                 return hashCode;
             }
@@ -115,11 +115,11 @@ namespace Zalvedor.Core.Geo.SpatialIndexing
         /// </summary>
         /// <param name="br"></param>
         /// <param name="bounder"></param>
-        /// <param name="serializer"></param>
+        /// <param name="deserializer"></param>
         /// <returns></returns>
-        public static GeographicSpatialIndex<T> ReadFrom(BinaryReader br, Func<T, CylRect> bounder, GenericRTree<Entry>.IDeserializer serializer)
+        public static GeographicSpatialIndex<T> ReadFrom(BinaryReader br, Func<T, CylRect> bounder, GenericRTree<Entry>.IDeserializer deserializer)
         {
-            var rt = GenericRTree<Entry>.ReadFrom(br, serializer) ;
+            var rt = GenericRTree<Entry>.ReadFrom(br, deserializer) ;
             // The bounder is not stored in the stream, so the caller must supply one that gives
             // the same bounds as when the index was written, or Remove will not find the entries.
             return new GeographicSpatialIndex<T>(bounder) { _rt=rt,_duplicates=br.Read7BitEncodedInt() };
@@ -179,7 +179,7 @@ namespace Zalvedor.Core.Geo.SpatialIndexing
             {
                 // The array is built before loading, so the duplicate counter is already raised
                 // for every straddling item by the time the tree is filled.
-                _rt.BulkLoad(ts.SelectMany(t => MakeNodes(t)).ToArray());
+                _rt.BulkLoad(ts.SelectMany(t => MakeEntries(t)).ToArray());
                 return;
             }
                 foreach (var t in ts) Add(t);
@@ -190,7 +190,7 @@ namespace Zalvedor.Core.Geo.SpatialIndexing
         /// Lazy iterator: the duplicate count only changes when the sequence is enumerated past the
         /// first half of a straddling item.
         /// </summary>
-        IEnumerable<Entry> MakeNodes(T thing)
+        IEnumerable<Entry> MakeEntries(T thing)
         {
             var bounds = _bounder(thing);
             int ret = BoundsToEnvelopes(in bounds, out var env1, out var env2);
