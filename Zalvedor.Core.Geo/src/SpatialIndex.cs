@@ -53,7 +53,7 @@ public class SpatialIndex<T> where T : ISpatialObject, IEquatable<T>
     }
 
     public static SpatialIndex<T> ReadFrom(BinaryReader reader,
-        GenericRTree<GeographicSpatialIndex<T>.Entry>.IDeserializer serializer)
+        GenericRTree<GeographicSpatialIndex<T>.Entry>.IDeserializer deserializer)
     {
         // The flag lets our own signature and schema FormatExceptions pass through as they are.
         // Any other failure is wrapped in a FormatException.
@@ -74,7 +74,7 @@ public class SpatialIndex<T> where T : ISpatialObject, IEquatable<T>
                 throw new FormatException("Unsupported schema number");
             }
 
-            return ReadFrom_SchemaVersionCurrent(reader, serializer);
+            return ReadFrom_SchemaVersionCurrent(reader, deserializer);
         }
         catch (Exception ex) when (shouldThrowFormatException)
         {
@@ -92,11 +92,11 @@ public class SpatialIndex<T> where T : ISpatialObject, IEquatable<T>
     /// </summary>
     private static SpatialIndex<T>
         ReadFrom_SchemaVersionCurrent(BinaryReader reader,
-            GenericRTree<GeographicSpatialIndex<T>.Entry>.IDeserializer serializer) =>
+            GenericRTree<GeographicSpatialIndex<T>.Entry>.IDeserializer deserializer) =>
         new SpatialIndex<T>
         {
             _gsi = GeographicSpatialIndex<T>.ReadFrom(reader, ts => ts.BoundingBox,
-                serializer)
+                deserializer)
         };
 
 #endregion
