@@ -54,9 +54,8 @@ public static class DouglasPeucker
             var a = (double[])p1.Components.Clone();
             var b = p2.Components;
 
-            // The direction b−a; the lambda's parameter names are swapped relative to the
-            // arguments.
-            var l = b.Zip(a, (a1, b1) => a1 - b1).ToArray();
+            // The direction b−a.
+            var l = b.Zip(a, (bi, ai) => bi - ai).ToArray();
             if (l.Any(Nonzero))
             {
                 var t = q

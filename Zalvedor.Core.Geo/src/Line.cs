@@ -28,12 +28,12 @@ public readonly struct Line : IGeoLine, IGeoSegment
     #region Factory and conversion methods
 
     /// <summary>
-    /// Create a rhumb line in the principle earth CupolaCoordinateSystem between 2 points
+    /// Create a rhumb line in the principal earth coordinate system between 2 points
     /// </summary>
     public static RhumbLine Rhumb(GeoPoint start, GeoPoint end) => new RhumbLine(start, end);
 
     /// <summary>
-    /// Create a great circle between two points in the principle CordinateSystem
+    /// Create a great circle between two points in the principal coordinate system
     /// </summary>
     public static GreatCircle GreatCircle(GeoPoint start, GeoPoint end) => new GreatCircle(start, end);
 

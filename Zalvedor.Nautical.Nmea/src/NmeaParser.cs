@@ -5,7 +5,7 @@ using System.Text;
 namespace Zalvedor.Nautical.Nmea
 {
     /// <summary>
-    /// Does the thing.
+    /// Parses NMEA sentences into messages with the first of its sentence parsers that accepts them.
     /// </summary>
     public sealed class NmeaParser
     {
